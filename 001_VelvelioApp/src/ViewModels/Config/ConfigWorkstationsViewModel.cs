@@ -1,0 +1,18 @@
+using FontAwesome.Sharp;
+using Microsoft.Toolkit.Mvvm.Input;
+using Velvelio.App.Models;
+using Velvelio.App.Services;
+using Velvelio.App.Navigation;
+
+namespace Velvelio.App.ViewModels.Config
+{
+    /// <summary>
+    /// Master list of workstations; listing and editing come entirely from the base class.
+    /// </summary>
+    public class ConfigWorkstationsViewModel : BaseMasterViewModel<Workstation>
+    {
+        public ConfigWorkstationsViewModel(IDialogService dialogService, INavigationService navigationService) : base(dialogService, navigationService)
+        {
+        }
+    }
+}

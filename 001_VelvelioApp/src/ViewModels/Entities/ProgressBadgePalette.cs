@@ -1,0 +1,9 @@
+namespace Velvelio.App.ViewModels.Entities
+{
+    public enum ProgressBadgePalette
+    {
+        Deposits,
+        Debts,
+        Cash
+    }
+}

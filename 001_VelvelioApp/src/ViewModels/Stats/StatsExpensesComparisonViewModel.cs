@@ -1,0 +1,127 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Microsoft.Toolkit.Mvvm.ComponentModel;
+using Microsoft.Toolkit.Mvvm.Input;
+using FontAwesome.Sharp;
+using Velvelio.App.Services.Graphs;
+using Velvelio.App.ViewModels.Entities;
+using Velvelio.App.Navigation;
+using Velvelio.Database.Eloquent;
+using Velvelio.Database;
+using Velvelio.App.Models;
+using SqlKata;
+
+namespace Velvelio.App.ViewModels.Stats;
+
+/// <summary>
+/// Chart page comparing expenses between accounts, each with a period cycle and its own series
+/// color.
+/// </summary>
+public class StatsExpensesComparisonViewModel : ObservableObject, INavigationPage
+{
+    public string Title => "Comparativa de gastos";
+
+    public IconChar Icon => IconChar.ChartBar;
+
+    public IList<AccountItem> AccountList { get; protected set; } = new List<AccountItem>();
+
+    private Period selectedPeriod;
+    public Period SelectedPeriod
+    {
+        get => selectedPeriod;
+        set
+        {
+            if (value != null && SetProperty(ref selectedPeriod, value))
+            {
+                // The backing field is set directly so the period change triggers one refresh
+                // instead of two.
+                cycleIndex = 0;
+                RefreshAll();
+            }
+        }
+    }
+    public IList<Period> PeriodsList { get; protected set; } = new List<Period>();
+
+    public IRelayCommand NextCycleCommand { get; protected set; }
+    public IRelayCommand PreviousCycleCommand { get; protected set; }
+    public IRelayCommand ResetCycleCommand { get; protected set; }
+
+    private int cycleIndex;
+    public int CycleIndex
+    {
+        get => cycleIndex; 
+        protected set {
+            if(SetProperty(ref cycleIndex, value))
+            {
+                RefreshAll();
+            }
+        }
+    }
+
+    public StatsExpensesComparisonViewModel()
+    {
+        NextCycleCommand = new RelayCommand(() =>
+        {
+            CycleIndex++;
+        });
+        PreviousCycleCommand = new RelayCommand(() =>
+        {
+            CycleIndex--;
+        });
+        ResetCycleCommand = new RelayCommand(() =>
+        {
+            CycleIndex = 0;
+        });
+    }
+
+    public string SelectedPointLabel { get; private set; }
+
+    public Point SelectedPoint { get; private set; }
+
+    public void OnNavigatedTo(NavigationEvent e)
+    {
+        PeriodsList = new List<Period>
+        {
+            new MonthPeriod(),
+            new WeekPeriod(),
+            new YearPeriod(),
+        };
+
+        SelectedPeriod = PeriodsList.First();
+    }
+
+    private void RefreshAll()
+    {
+    }
+
+    /// <summary>
+    /// One account series in the comparison. It can be hidden without being removed, and its color
+    /// is taken from its index.
+    /// </summary>
+    public class AccountItem : ObservableObject
+    {
+        public AccountViewModel Account { get; private set; }
+
+        private bool isVisible = true;
+        public bool IsVisible {
+            get => isVisible; 
+            set => SetProperty(ref isVisible, value);
+        } 
+        public IReadOnlyList<Point> Points { get; private set; }
+
+        public string Color { get; private set; }
+        public int Index { get; }
+
+        public AccountItem(int index, Account account, IReadOnlyList<Point> points)
+        {
+            Index = index;
+            Color = SeriesColors.GetColor(index);
+
+            Account = new AccountViewModel(account);
+
+            Points = points;
+        }
+    }
+
+}

@@ -1,0 +1,18 @@
+using System.Windows.Controls;
+using Velvelio.Windows.ViewModels.Config;
+
+namespace Velvelio.Windows.Views.Config;
+
+/// <summary>
+/// Lógica de interacción para ConfigBusinessView.xaml
+/// </summary>
+public partial class ConfigBusinessView : UserControl
+{
+    /// <summary>
+    /// Loads the XAML; elements named there are null until this runs.
+    /// </summary>
+    public ConfigBusinessView()
+    {
+        InitializeComponent();
+    }
+}

@@ -1,0 +1,18 @@
+using System.Windows.Controls;
+using Velvelio.Windows.ViewModels.Config;
+
+namespace Velvelio.Windows.Views.Config;
+
+/// <summary>
+/// Lógica de interacción para ConfigCompetencesView.xaml
+/// </summary>
+public partial class ConfigCompetencesView : UserControl
+{
+    /// <summary>
+    /// Loads the XAML; elements named there are null until this runs.
+    /// </summary>
+    public ConfigCompetencesView()
+    {
+        InitializeComponent();
+    }
+}

@@ -1,0 +1,18 @@
+using System.Windows.Controls;
+using Velvelio.Windows.ViewModels.Common.Filters;
+
+namespace Velvelio.Windows.Views.Controls.Filters;
+
+/// <summary>
+/// Interaction logic for TransactionTypePopupFilter.xaml
+/// </summary>
+public partial class TransactionTypePopupFilter : UserControl
+{
+    /// <summary>
+    /// Loads the XAML; elements named there are null until this runs.
+    /// </summary>
+    public TransactionTypePopupFilter()
+    {
+        InitializeComponent();
+    }
+}
