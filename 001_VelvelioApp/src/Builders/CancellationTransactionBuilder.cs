@@ -1,5 +1,5 @@
 using System.Diagnostics.CodeAnalysis;
-using Microsoft.Toolkit.Mvvm.Messaging;
+using CommunityToolkit.Mvvm.Messaging;
 using Velvelio.App.Exceptions;
 using Velvelio.App.Messages;
 using Velvelio.App.Models;

@@ -1,4 +1,4 @@
-using Microsoft.Toolkit.Mvvm.Messaging;
+using CommunityToolkit.Mvvm.Messaging;
 using Velvelio.App.Messages;
 
 namespace Velvelio.App.Builders

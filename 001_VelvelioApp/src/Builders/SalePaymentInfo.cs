@@ -1,5 +1,5 @@
 using System;
-using Microsoft.Toolkit.Mvvm.Messaging;
+using CommunityToolkit.Mvvm.Messaging;
 using Velvelio.App.Messages;
 using Velvelio.App.Models;
 

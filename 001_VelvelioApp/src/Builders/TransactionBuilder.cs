@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
-using Microsoft.Toolkit.Mvvm.DependencyInjection;
-using Microsoft.Toolkit.Mvvm.Messaging;
+using CommunityToolkit.Mvvm.DependencyInjection;
+using CommunityToolkit.Mvvm.Messaging;
 using Velvelio.App.Exceptions;
 using Velvelio.App.Messages;
 using Velvelio.App.Models;

@@ -1,5 +1,5 @@
 using System.Runtime.CompilerServices;
-using Microsoft.Toolkit.Mvvm.ComponentModel;
+using CommunityToolkit.Mvvm.ComponentModel;
 
 namespace Velvelio.App.Navigation
 {

@@ -1,5 +1,5 @@
 using FontAwesome.Sharp;
-using Microsoft.Toolkit.Mvvm.Messaging;
+using CommunityToolkit.Mvvm.Messaging;
 using Velvelio.App.Messages;
 using Velvelio.App.Navigation;
 using Velvelio.App.Services;

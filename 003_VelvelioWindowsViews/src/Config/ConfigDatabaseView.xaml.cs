@@ -2,7 +2,7 @@ using System.Windows;
 using System.Windows.Controls;
 using Velvelio.App.Messages;
 using Velvelio.App.ViewModels.Config;
-using Microsoft.Toolkit.Mvvm.Messaging;
+using CommunityToolkit.Mvvm.Messaging;
 
 namespace Velvelio.Windows.Views.Config;
 

@@ -1,6 +1,6 @@
 using HandyControl.Themes;
 
-using Microsoft.Toolkit.Mvvm.ComponentModel;
+using CommunityToolkit.Mvvm.ComponentModel;
 
 using Velvelio.App.ViewModels.Main;
 

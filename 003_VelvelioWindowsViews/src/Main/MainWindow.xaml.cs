@@ -1,7 +1,7 @@
 using HandyControl.Controls;
 
-using Microsoft.Toolkit.Mvvm.DependencyInjection;
-using Microsoft.Toolkit.Mvvm.Messaging;
+using CommunityToolkit.Mvvm.DependencyInjection;
+using CommunityToolkit.Mvvm.Messaging;
 
 using Velvelio.App.Messages;
 using Velvelio.App.Services;

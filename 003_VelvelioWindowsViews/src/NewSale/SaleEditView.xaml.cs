@@ -2,7 +2,7 @@ using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using Microsoft.Toolkit.Mvvm.ComponentModel;
+using CommunityToolkit.Mvvm.ComponentModel;
 using Velvelio.App.ViewModels.NewSale;
 using Velvelio.Windows.Views.NewSale.Lines;
 using Velvelio.Windows.Views.NewSale.Payments;

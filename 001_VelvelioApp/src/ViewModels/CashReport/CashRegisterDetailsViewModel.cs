@@ -1,7 +1,7 @@
 using FontAwesome.Sharp;
 using Humanizer;
-using Microsoft.Toolkit.Mvvm.DependencyInjection;
-using Microsoft.Toolkit.Mvvm.Input;
+using CommunityToolkit.Mvvm.DependencyInjection;
+using CommunityToolkit.Mvvm.Input;
 using Velvelio.App.Builders;
 using Velvelio.App.Exceptions;
 using Velvelio.App.Messages;

@@ -1,6 +1,6 @@
 using FontAwesome.Sharp;
 using Humanizer;
-using Microsoft.Toolkit.Mvvm.Messaging;
+using CommunityToolkit.Mvvm.Messaging;
 using Velvelio.App.Messages;
 using Velvelio.App.Models;
 using Velvelio.App.Navigation;

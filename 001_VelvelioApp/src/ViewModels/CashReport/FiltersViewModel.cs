@@ -1,7 +1,7 @@
 using System;
 using System.Runtime.CompilerServices;
-using Microsoft.Toolkit.Mvvm.ComponentModel;
-using Microsoft.Toolkit.Mvvm.Input;
+using CommunityToolkit.Mvvm.ComponentModel;
+using CommunityToolkit.Mvvm.Input;
 using Velvelio.App.Models;
 using Velvelio.App.ViewModels.Controls;
 using Velvelio.App.ViewModels.Controls.Filters;

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Microsoft.Toolkit.Mvvm.ComponentModel;
+using CommunityToolkit.Mvvm.ComponentModel;
 using FontAwesome.Sharp;
 using Velvelio.Database;
 using Velvelio.App.Models;
@@ -9,8 +9,8 @@ using Velvelio.App.Messages;
 using Velvelio.App.ViewModels.Entities;
 using Velvelio.App.Navigation;
 using Velvelio.App.Services;
-using Microsoft.Toolkit.Mvvm.Messaging;
-using Microsoft.Toolkit.Mvvm.Input;
+using CommunityToolkit.Mvvm.Messaging;
+using CommunityToolkit.Mvvm.Input;
 using Velvelio.Database.Eloquent;
 
 namespace Velvelio.App.ViewModels.Config {

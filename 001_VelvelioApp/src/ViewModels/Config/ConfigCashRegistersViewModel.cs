@@ -1,5 +1,5 @@
 using FontAwesome.Sharp;
-using Microsoft.Toolkit.Mvvm.Input;
+using CommunityToolkit.Mvvm.Input;
 using Velvelio.App.Models;
 using Velvelio.App.Navigation;
 using Velvelio.App.Services;

@@ -1,14 +1,14 @@
 using FontAwesome.Sharp;
-using Microsoft.Toolkit.Mvvm.ComponentModel;
-using Microsoft.Toolkit.Mvvm.DependencyInjection;
-using Microsoft.Toolkit.Mvvm.Input;
+using CommunityToolkit.Mvvm.ComponentModel;
+using CommunityToolkit.Mvvm.DependencyInjection;
+using CommunityToolkit.Mvvm.Input;
 using Microsoft.Extensions.DependencyInjection;
 using Velvelio.App.Messages;
 using Velvelio.App.Navigation;
 using Velvelio.App.Services;
 using Velvelio.App.ViewModels.Startup.Database;
 using System;
-using Microsoft.Toolkit.Mvvm.Messaging;
+using CommunityToolkit.Mvvm.Messaging;
 using Velvelio.App.Models;
 
 namespace Velvelio.App.ViewModels.Config

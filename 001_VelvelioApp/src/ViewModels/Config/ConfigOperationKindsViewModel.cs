@@ -1,5 +1,5 @@
 using FontAwesome.Sharp;
-using Microsoft.Toolkit.Mvvm.Input;
+using CommunityToolkit.Mvvm.Input;
 using Velvelio.App.Models;
 using Velvelio.App.Services;
 using Velvelio.App.Navigation;

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using Microsoft.Toolkit.Mvvm.Input;
+using CommunityToolkit.Mvvm.Input;
 using Velvelio.App.ViewModels.Entities;
 
 namespace Velvelio.App.ViewModels.Controls

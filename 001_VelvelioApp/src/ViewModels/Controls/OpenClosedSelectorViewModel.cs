@@ -7,7 +7,7 @@ namespace Velvelio.App.ViewModels.Controls
     /// <summary>
     /// Binded to the query standard view to allow the user to choose if either all accounts or just closed/open ones must be shown.
     /// </summary>
-    public class OpenClosedSelectorViewModel : Microsoft.Toolkit.Mvvm.ComponentModel.ObservableObject
+    public class OpenClosedSelectorViewModel : CommunityToolkit.Mvvm.ComponentModel.ObservableObject
     {
         /// <summary>
         /// Starts on open accounts, so the first query shows only open ones.

@@ -1,12 +1,12 @@
 using FontAwesome.Sharp;
-using Microsoft.Toolkit.Mvvm.Input;
+using CommunityToolkit.Mvvm.Input;
 using Velvelio.App.Navigation;
 using Velvelio.App.Resources;
 using Velvelio.App.Services;
 using Velvelio.App.ViewModels.Entities;
 using Velvelio.Database.Eloquent;
 using System;
-using Toolkit = Microsoft.Toolkit.Mvvm;
+using Toolkit = CommunityToolkit.Mvvm;
 
 namespace Velvelio.App.ViewModels.Details
 {

@@ -1,9 +1,9 @@
 using FontAwesome.Sharp;
 using Humanizer;
 using Humanizer.Localisation;
-using Microsoft.Toolkit.Mvvm.ComponentModel;
-using Microsoft.Toolkit.Mvvm.Input;
-using Microsoft.Toolkit.Mvvm.Messaging;
+using CommunityToolkit.Mvvm.ComponentModel;
+using CommunityToolkit.Mvvm.Input;
+using CommunityToolkit.Mvvm.Messaging;
 using Velvelio.App.Builders;
 using Velvelio.App.Messages;
 using Velvelio.App.Models;

@@ -1,6 +1,6 @@
 using System;
-using Microsoft.Toolkit.Mvvm.Input;
-using Microsoft.Toolkit.Mvvm.DependencyInjection;
+using CommunityToolkit.Mvvm.Input;
+using CommunityToolkit.Mvvm.DependencyInjection;
 using Velvelio.App.Models;
 using Velvelio.App.Navigation;
 using Velvelio.App.ViewModels.CashReport;

@@ -1,5 +1,5 @@
-using Microsoft.Toolkit.Mvvm.Input;
-using Microsoft.Toolkit.Mvvm.DependencyInjection;
+using CommunityToolkit.Mvvm.Input;
+using CommunityToolkit.Mvvm.DependencyInjection;
 using FontAwesome.Sharp;
 using Velvelio.App.Models;
 using Velvelio.App.Navigation;

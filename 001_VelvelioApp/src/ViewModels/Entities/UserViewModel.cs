@@ -4,7 +4,7 @@ using Velvelio.Database.Eloquent;
 using System;
 using System.ComponentModel.DataAnnotations;
 using System.Linq;
-using Toolkit = Microsoft.Toolkit.Mvvm.ComponentModel;
+using Toolkit = CommunityToolkit.Mvvm.ComponentModel;
 
 namespace Velvelio.App.ViewModels.Entities
 {

@@ -1,7 +1,7 @@
 using Velvelio.App.Models;
 using Velvelio.Database.Eloquent;
 using System;
-using Toolkit = Microsoft.Toolkit.Mvvm.ComponentModel;
+using Toolkit = CommunityToolkit.Mvvm.ComponentModel;
 
 namespace Velvelio.App.ViewModels.Entities
 {

@@ -11,7 +11,7 @@ using System.Linq;
 using FontAwesome.Sharp;
 using System.ComponentModel.DataAnnotations;
 using IconChar = FontAwesome.Sharp.IconChar;
-using Microsoft.Toolkit.Mvvm.Input;
+using CommunityToolkit.Mvvm.Input;
 
 namespace Velvelio.App.ViewModels.Forms
 {

@@ -9,9 +9,9 @@ using Velvelio.App.Navigation;
 using Velvelio.App.Policies;
 using Velvelio.App.Services;
 using Velvelio.App.ViewModels.Entities;
-using Microsoft.Toolkit.Mvvm.DependencyInjection;
-using Microsoft.Toolkit.Mvvm.Input;
-using Microsoft.Toolkit.Mvvm.Messaging;
+using CommunityToolkit.Mvvm.DependencyInjection;
+using CommunityToolkit.Mvvm.Input;
+using CommunityToolkit.Mvvm.Messaging;
 
 namespace Velvelio.App.ViewModels.Forms
 {

@@ -2,8 +2,8 @@ using System;
 using Velvelio.App.Navigation;
 using Velvelio.App.Services;
 using Velvelio.App.ViewModels.Entities;
-using Microsoft.Toolkit.Mvvm.DependencyInjection;
-using Microsoft.Toolkit.Mvvm.Input;
+using CommunityToolkit.Mvvm.DependencyInjection;
+using CommunityToolkit.Mvvm.Input;
 
 namespace Velvelio.App.ViewModels.Forms
 {

@@ -1,4 +1,4 @@
-using Microsoft.Toolkit.Mvvm.ComponentModel;
+using CommunityToolkit.Mvvm.ComponentModel;
 using Velvelio.App.Data;
 using Velvelio.App.Models;
 using Velvelio.App.ViewModels.Entities;

@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Generic;
-using Microsoft.Toolkit.Mvvm.Input;
-using Microsoft.Toolkit.Mvvm.ComponentModel;
-using Microsoft.Toolkit.Mvvm.Messaging;
+using CommunityToolkit.Mvvm.Input;
+using CommunityToolkit.Mvvm.ComponentModel;
+using CommunityToolkit.Mvvm.Messaging;
 using Velvelio.App.Navigation;
 using Velvelio.App.Services;
 using Velvelio.App.Builders;

@@ -1,5 +1,5 @@
-using Microsoft.Toolkit.Mvvm.ComponentModel;
-using Microsoft.Toolkit.Mvvm.Input;
+using CommunityToolkit.Mvvm.ComponentModel;
+using CommunityToolkit.Mvvm.Input;
 using Velvelio.Database;
 using FontAwesome.Sharp;
 using Velvelio.App.Navigation;
@@ -12,7 +12,7 @@ using System.ComponentModel.DataAnnotations;
 using System;
 using System.Linq;
 using System.Collections.Generic;
-using Microsoft.Toolkit.Mvvm.Messaging;
+using CommunityToolkit.Mvvm.Messaging;
 using Velvelio.App.Messages;
 
 namespace Velvelio.App.ViewModels.Hub

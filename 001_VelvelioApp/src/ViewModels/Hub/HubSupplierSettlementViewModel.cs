@@ -1,8 +1,8 @@
 using FontAwesome.Sharp;
 using Humanizer;
-using Microsoft.Toolkit.Mvvm.ComponentModel;
-using Microsoft.Toolkit.Mvvm.Input;
-using Microsoft.Toolkit.Mvvm.Messaging;
+using CommunityToolkit.Mvvm.ComponentModel;
+using CommunityToolkit.Mvvm.Input;
+using CommunityToolkit.Mvvm.Messaging;
 using Velvelio.App.Builders;
 using Velvelio.App.Messages;
 using Velvelio.App.Models;

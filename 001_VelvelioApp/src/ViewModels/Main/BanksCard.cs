@@ -1,4 +1,4 @@
-using Microsoft.Toolkit.Mvvm.Input;
+using CommunityToolkit.Mvvm.Input;
 using Velvelio.App.Models;
 using Velvelio.App.Navigation;
 using Velvelio.App.ViewModels.Entities;
@@ -15,7 +15,7 @@ namespace Velvelio.App.ViewModels.Main
     /// Dashboard card with the total bank balance, pending deposits and bank activity over the last
     /// 30 days.
     /// </summary>
-    public class BanksCard : Microsoft.Toolkit.Mvvm.ComponentModel.ObservableObject
+    public class BanksCard : CommunityToolkit.Mvvm.ComponentModel.ObservableObject
     {
         private readonly INavigationService navigationService;
         

@@ -1,4 +1,4 @@
-using Microsoft.Toolkit.Mvvm.Input;
+using CommunityToolkit.Mvvm.Input;
 using Velvelio.App.Messaging.Messengers;
 using Velvelio.App.Models;
 using Velvelio.App.Navigation;
@@ -19,7 +19,7 @@ namespace Velvelio.App.ViewModels.Main
     /// Dashboard card for the cash drawers: total cash balance, one entry per register, and how
     /// many cash transactions happened today.
     /// </summary>
-    public class CashRegistersCard : Microsoft.Toolkit.Mvvm.ComponentModel.ObservableObject
+    public class CashRegistersCard : CommunityToolkit.Mvvm.ComponentModel.ObservableObject
     {
 
         private readonly INavigationService navigationService;

@@ -1,4 +1,4 @@
-using Microsoft.Toolkit.Mvvm.Input;
+using CommunityToolkit.Mvvm.Input;
 using FontAwesome.Sharp;
 using Humanizer;
 using Velvelio.App.Locators;
@@ -19,7 +19,7 @@ namespace Velvelio.App.ViewModels.Main
     /// Dashboard card summing the unpaid debt balances per client and listing the largest debtors,
     /// with everyone past the first five folded into one "Otros" row.
     /// </summary>
-    public class ClientsDebtsCard : Microsoft.Toolkit.Mvvm.ComponentModel.ObservableObject
+    public class ClientsDebtsCard : CommunityToolkit.Mvvm.ComponentModel.ObservableObject
     {
         /// <summary>
         /// One grouped row per client, filled by the query in Load; a null ClientId means debts

@@ -1,4 +1,4 @@
-using Microsoft.Toolkit.Mvvm.Input;
+using CommunityToolkit.Mvvm.Input;
 using Velvelio.App.Models;
 using Velvelio.App.Navigation;
 using Velvelio.App.ViewModels.Entities;
@@ -13,7 +13,7 @@ namespace Velvelio.App.ViewModels.Main
     /// <summary>
     /// Dashboard card with the unsettled amounts held by each agency, largest balance first.
     /// </summary>
-    public class SuppliersCard : Microsoft.Toolkit.Mvvm.ComponentModel.ObservableObject
+    public class SuppliersCard : CommunityToolkit.Mvvm.ComponentModel.ObservableObject
     {
 
         private readonly INavigationService navigationService;

@@ -1,9 +1,9 @@
-using Microsoft.Toolkit.Mvvm.Input;
+using CommunityToolkit.Mvvm.Input;
 using Velvelio.App.Messages;
 using Velvelio.Database.Eloquent;
 using System;
 using System.Linq;
-using Microsoft.Toolkit.Mvvm.Messaging;
+using CommunityToolkit.Mvvm.Messaging;
 using Velvelio.App.Models;
 using Velvelio.App.Navigation;
 using Velvelio.App.Services;

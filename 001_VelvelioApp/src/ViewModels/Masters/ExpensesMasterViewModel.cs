@@ -6,8 +6,8 @@ using Velvelio.App.ViewModels.Config;
 using Velvelio.App.ViewModels.Controls.Filters;
 using Velvelio.Database.Eloquent;
 using System;
-using Microsoft.Toolkit.Mvvm.Input;
-using Microsoft.Toolkit.Mvvm.Messaging;
+using CommunityToolkit.Mvvm.Input;
+using CommunityToolkit.Mvvm.Messaging;
 using System.Linq;
 
 namespace Velvelio.App.ViewModels.Masters

@@ -1,6 +1,6 @@
 using FontAwesome.Sharp;
-using Microsoft.Toolkit.Mvvm.Input;
-using Microsoft.Toolkit.Mvvm.Messaging;
+using CommunityToolkit.Mvvm.Input;
+using CommunityToolkit.Mvvm.Messaging;
 using Velvelio.App.Livewire.Query;
 using Velvelio.App.Messages;
 using Velvelio.App.Models;

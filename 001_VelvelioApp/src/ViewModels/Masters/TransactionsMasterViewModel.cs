@@ -1,6 +1,6 @@
 using FontAwesome.Sharp;
 using Humanizer;
-using Microsoft.Toolkit.Mvvm.Input;
+using CommunityToolkit.Mvvm.Input;
 using Velvelio.App.Models;
 using Velvelio.App.Navigation;
 using Velvelio.App.Services;

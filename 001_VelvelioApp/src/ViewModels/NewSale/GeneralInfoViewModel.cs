@@ -6,9 +6,9 @@ using Velvelio.App.Models;
 using Velvelio.Database.Eloquent;
 using Velvelio.App.Messages;
 using Velvelio.Database.StaticSql;
-using Microsoft.Toolkit.Mvvm.ComponentModel;
-using Microsoft.Toolkit.Mvvm.Messaging;
-using Microsoft.Toolkit.Mvvm.Input;
+using CommunityToolkit.Mvvm.ComponentModel;
+using CommunityToolkit.Mvvm.Messaging;
+using CommunityToolkit.Mvvm.Input;
 using Velvelio.App.ViewModels.Entities;
 using Velvelio.App.Builders;
 

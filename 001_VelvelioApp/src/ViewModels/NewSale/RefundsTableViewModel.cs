@@ -2,8 +2,8 @@ using System;
 using Velvelio.App.Builders;
 using Velvelio.App.Exceptions;
 using Velvelio.App.Models;
-using Microsoft.Toolkit.Mvvm.ComponentModel;
-using Microsoft.Toolkit.Mvvm.Input;
+using CommunityToolkit.Mvvm.ComponentModel;
+using CommunityToolkit.Mvvm.Input;
 
 namespace Velvelio.App.ViewModels.NewSale {
     /// <summary>

@@ -1,6 +1,6 @@
 using FontAwesome.Sharp;
-using Microsoft.Toolkit.Mvvm.ComponentModel;
-using Microsoft.Toolkit.Mvvm.Input;
+using CommunityToolkit.Mvvm.ComponentModel;
+using CommunityToolkit.Mvvm.Input;
 using Velvelio.App.Builders;
 using Velvelio.App.Exceptions;
 using Velvelio.App.Messages;
@@ -12,7 +12,7 @@ using Velvelio.App.ViewModels.NewSale.Lines;
 using Velvelio.App.ViewModels.NewSale.Payments;
 using System;
 using System.ComponentModel;
-using Microsoft.Toolkit.Mvvm.Messaging;
+using CommunityToolkit.Mvvm.Messaging;
 
 namespace Velvelio.App.ViewModels.NewSale
 {

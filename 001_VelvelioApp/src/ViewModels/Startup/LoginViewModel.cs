@@ -1,6 +1,6 @@
 using System.ComponentModel.DataAnnotations;
-using Microsoft.Toolkit.Mvvm.ComponentModel;
-using Microsoft.Toolkit.Mvvm.Input;
+using CommunityToolkit.Mvvm.ComponentModel;
+using CommunityToolkit.Mvvm.Input;
 using Rollbar;
 using Velvelio.App.Messages;
 using Velvelio.App.Models;
@@ -9,7 +9,7 @@ using Velvelio.App.ViewModels.Entities;
 using Velvelio.App.Services;
 using Velvelio.Database.Eloquent;
 using FontAwesome.Sharp;
-using Microsoft.Toolkit.Mvvm.Messaging;
+using CommunityToolkit.Mvvm.Messaging;
 
 namespace Velvelio.App.ViewModels.Startup;
 

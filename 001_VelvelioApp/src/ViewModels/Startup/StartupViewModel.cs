@@ -1,7 +1,7 @@
 using FontAwesome.Sharp;
 using Microsoft.Extensions.DependencyInjection;
-using Microsoft.Toolkit.Mvvm.ComponentModel;
-using Microsoft.Toolkit.Mvvm.Messaging;
+using CommunityToolkit.Mvvm.ComponentModel;
+using CommunityToolkit.Mvvm.Messaging;
 using QuestPDF.Infrastructure;
 using Velvelio.App.Messages;
 using Velvelio.App.Models;
@@ -173,7 +173,7 @@ public class StartupViewModel : ObservableRecipient, INavigationService,
     {
         // Uses the container's registration when there is one, otherwise builds T and fills its
         // constructor from the container.
-        var page = ActivatorUtilities.GetServiceOrCreateInstance<T>(Microsoft.Toolkit.Mvvm.DependencyInjection.Ioc.Default);
+        var page = ActivatorUtilities.GetServiceOrCreateInstance<T>(CommunityToolkit.Mvvm.DependencyInjection.Ioc.Default);
         page!.OnNavigatedTo(new NavigationEvent(argument));
         CurrentPage = page;
         return page;

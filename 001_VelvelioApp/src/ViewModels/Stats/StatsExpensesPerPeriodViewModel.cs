@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Linq;
-using Microsoft.Toolkit.Mvvm.Input;
+using CommunityToolkit.Mvvm.Input;
 using SqlKata;
 using SqlKata.Execution;
 using FontAwesome.Sharp;
@@ -13,7 +13,7 @@ using Velvelio.App.ViewModels.Entities;
 using Velvelio.App.Models;
 using Velvelio.Database;
 using Velvelio.Database.Eloquent;
-using Microsoft.Toolkit.Mvvm.ComponentModel;
+using CommunityToolkit.Mvvm.ComponentModel;
 
 namespace Velvelio.App.ViewModels.Stats;
 

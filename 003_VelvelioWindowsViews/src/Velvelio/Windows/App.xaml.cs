@@ -4,8 +4,8 @@ using Velvelio.App.Services;
 using Velvelio.App.Navigation;
 using Velvelio.App.Services.Licence;
 
-using Microsoft.Toolkit.Mvvm.Messaging;
-using Microsoft.Toolkit.Mvvm.DependencyInjection;
+using CommunityToolkit.Mvvm.Messaging;
+using CommunityToolkit.Mvvm.DependencyInjection;
 using Microsoft.Extensions.DependencyInjection;
 
 using System;

@@ -1,5 +1,5 @@
 using FontAwesome.Sharp;
-using Microsoft.Toolkit.Mvvm.ComponentModel;
+using CommunityToolkit.Mvvm.ComponentModel;
 using Velvelio.App.Models;
 using Velvelio.App.ViewModels.Entities;
 using System.Collections.Generic;

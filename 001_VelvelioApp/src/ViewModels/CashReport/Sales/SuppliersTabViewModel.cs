@@ -1,7 +1,7 @@
 using FontAwesome.Sharp;
-using Microsoft.Toolkit.Mvvm.ComponentModel;
-using Microsoft.Toolkit.Mvvm.DependencyInjection;
-using Microsoft.Toolkit.Mvvm.Input;
+using CommunityToolkit.Mvvm.ComponentModel;
+using CommunityToolkit.Mvvm.DependencyInjection;
+using CommunityToolkit.Mvvm.Input;
 using Velvelio.App.Models;
 using Velvelio.App.Navigation;
 using Velvelio.App.ViewModels.CashReport.Data;

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Microsoft.Toolkit.Mvvm.Input;
+using CommunityToolkit.Mvvm.Input;
 
 namespace Velvelio.App.ViewModels.Controls.Filters
 {

@@ -30,8 +30,8 @@ namespace Velvelio.App.ViewModels.NewSale.Lines
 
             // Selecting routes through the Debt setter so the context, the line price and
             // validation stay in sync.
-            SelectDebtCommand = new Microsoft.Toolkit.Mvvm.Input.RelayCommand<DebtViewModel>((debt) => Debt = debt);
-            ClearDebtCommand = new Microsoft.Toolkit.Mvvm.Input.RelayCommand(
+            SelectDebtCommand = new CommunityToolkit.Mvvm.Input.RelayCommand<DebtViewModel>((debt) => Debt = debt);
+            ClearDebtCommand = new CommunityToolkit.Mvvm.Input.RelayCommand(
                 () => Debt = null,
                 () => this.debt != null && this.debtsList.Count > 0
             );
@@ -69,8 +69,8 @@ namespace Velvelio.App.ViewModels.NewSale.Lines
             }
         }
 
-        public Microsoft.Toolkit.Mvvm.Input.IRelayCommand ClearDebtCommand { get; }
-        public Microsoft.Toolkit.Mvvm.Input.IRelayCommand<DebtViewModel> SelectDebtCommand { get; }
+        public CommunityToolkit.Mvvm.Input.IRelayCommand ClearDebtCommand { get; }
+        public CommunityToolkit.Mvvm.Input.IRelayCommand<DebtViewModel> SelectDebtCommand { get; }
         public LineViewModel Line { get; }
         public IEnumerable<DebtViewModel> DebtsList => debtsList;
         public DebtViewModel Debt

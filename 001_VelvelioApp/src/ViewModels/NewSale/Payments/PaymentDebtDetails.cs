@@ -1,4 +1,4 @@
-using Microsoft.Toolkit.Mvvm.Input;
+using CommunityToolkit.Mvvm.Input;
 using Velvelio.App.Builders;
 using Velvelio.App.ViewModels.Entities;
 using Velvelio.App.ViewModels.Validation;
