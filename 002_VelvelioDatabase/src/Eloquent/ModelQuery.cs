@@ -157,11 +157,12 @@ namespace Velvelio.Database.Eloquent
             Method = "update";
 
             // The increment replaces any update clause already set, including a column list from
-            // AsUpdate.
-            AddOrReplaceComponent("update", new SqlKata.IncrementClause
+            // AsUpdate. SqlKata 2.2.0 has no increment clause, so the column is set to an unquoted
+            // literal sum.
+            AddOrReplaceComponent("update", new SqlKata.InsertClause
             {
-                Column = column,
-                Value = value,
+                Columns = new List<string> { column },
+                Values = new List<object> { new SqlKata.UnsafeLiteral($"{column} + {value}", false) },
             });
 
             return this;
@@ -667,7 +668,7 @@ namespace Velvelio.Database.Eloquent
 
         public Task<T> CountAsync<T>(string[] columns = null, IDbTransaction transaction = null, int? timeout = null, CancellationToken cancellationToken = default)
         {
-            return ToXQuery().CountAsync<T>(columns, transaction, timeout, cancellationToken);
+            return ToXQuery().CountAsync<T>(columns, transaction, timeout);
         }
 
         public T Min<T>(string column, IDbTransaction transaction = null, int? timeout = null)
@@ -677,7 +678,7 @@ namespace Velvelio.Database.Eloquent
 
         public Task<T> MinAsync<T>(string column = null, IDbTransaction transaction = null, int? timeout = null, CancellationToken cancellationToken = default)
         {
-            return ToXQuery().MinAsync<T>(column, transaction, timeout, cancellationToken);
+            return ToXQuery().MinAsync<T>(column, transaction, timeout);
         }
 
         public T Max<T>(string column, IDbTransaction transaction = null, int? timeout = null)
@@ -687,7 +688,7 @@ namespace Velvelio.Database.Eloquent
 
         public Task<T> MaxAsync<T>(string column = null, IDbTransaction transaction = null, int? timeout = null, CancellationToken cancellationToken = default)
         {
-            return ToXQuery().MaxAsync<T>(column, transaction, timeout, cancellationToken);
+            return ToXQuery().MaxAsync<T>(column, transaction, timeout);
         }
 
         public T Average<T>(string column, IDbTransaction transaction = null, int? timeout = null)
@@ -697,7 +698,7 @@ namespace Velvelio.Database.Eloquent
 
         public Task<T> AverageAsync<T>(string column = null, IDbTransaction transaction = null, int? timeout = null, CancellationToken cancellationToken = default)
         {
-            return ToXQuery().AverageAsync<T>(column, transaction, timeout, cancellationToken);
+            return ToXQuery().AverageAsync<T>(column, transaction, timeout);
         }
 
         public T Sum<T>(string column, IDbTransaction transaction = null, int? timeout = null)
@@ -707,7 +708,7 @@ namespace Velvelio.Database.Eloquent
 
         public Task<T> SumAsync<T>(string column = null, IDbTransaction transaction = null, int? timeout = null, CancellationToken cancellationToken = default)
         {
-            return ToXQuery().SumAsync<T>(column, transaction, timeout, cancellationToken);
+            return ToXQuery().SumAsync<T>(column, transaction, timeout);
         }
 
         public T Aggregate<T>(string aggregateOperation, string[] columns, IDbTransaction transaction = null, int? timeout = null)
@@ -717,7 +718,7 @@ namespace Velvelio.Database.Eloquent
 
         public Task<T> AggregateAsync<T>(string agregateOperation, string[] columns, IDbTransaction transaction = null, int? timeout = null, CancellationToken cancellationToken = default)
         {
-            return ToXQuery().AggregateAsync<T>(agregateOperation, columns, transaction, timeout, cancellationToken);
+            return ToXQuery().AggregateAsync<T>(agregateOperation, columns, transaction, timeout);
         }
 
         public int Delete(IDbTransaction transaction = null, int? timeout = null)
@@ -727,12 +728,12 @@ namespace Velvelio.Database.Eloquent
 
         public Task DeleteAsync(IDbTransaction transaction = null, int? timeout = null, CancellationToken cancellationToken = default)
         {
-            return ToXQuery().DeleteAsync(transaction, timeout, cancellationToken);
+            return ToXQuery().DeleteAsync(transaction, timeout);
         }
 
         public T InsertGetId<T>(IEnumerable<KeyValuePair<string, object>> data, IDbTransaction transaction = null, int? timeout = null)
         {
-            return ToXQuery().InsertGetId<T>(data, transaction, timeout);
+            return ToXQuery().InsertGetId<T>(data.ToDictionary(x => x.Key, x => x.Value), transaction, timeout);
         }
 
         public T InsertGetId<T>(object data, IDbTransaction transaction = null, int? timeout = null)
@@ -742,17 +743,17 @@ namespace Velvelio.Database.Eloquent
 
         public Task<T> InsertGetIdAsync<T>(IEnumerable<KeyValuePair<string, object>> data, IDbTransaction transaction = null, int? timeout = null, CancellationToken cancellationToken = default)
         {
-            return ToXQuery().InsertGetIdAsync<T>(data, transaction, timeout, cancellationToken);
+            return ToXQuery().InsertGetIdAsync<T>(data.ToDictionary(x => x.Key, x => x.Value), transaction, timeout);
         }
 
-        public Task<T> InsertGetId<T>(object data, IDbTransaction transaction = null, int? timeout = null, CancellationToken cancellationToken = default)
+        public Task<T> InsertGetIdAsync<T>(object data, IDbTransaction transaction = null, int? timeout = null, CancellationToken cancellationToken = default)
         {
-            return ToXQuery().InsertGetIdAsync<T>(data, transaction, timeout, cancellationToken);
+            return ToXQuery().InsertGetIdAsync<T>(data, transaction, timeout);
         }
 
         public int Insert(IEnumerable<KeyValuePair<string, object>> data, IDbTransaction transaction = null, int? timeout = null)
         {
-            return ToXQuery().Insert(data, transaction, timeout);
+            return ToXQuery().Insert(data.ToDictionary(x => x.Key, x => x.Value), transaction, timeout);
         }
 
         public int Insert(object data, IDbTransaction transaction = null, int? timeout = null)
@@ -762,17 +763,17 @@ namespace Velvelio.Database.Eloquent
 
         public Task<int> InsertAsync(IEnumerable<KeyValuePair<string, object>> data, IDbTransaction transaction = null, int? timeout = null, CancellationToken cancellationToken = default)
         {
-            return ToXQuery().InsertAsync(data, transaction, timeout, cancellationToken);
+            return ToXQuery().InsertAsync(data.ToDictionary(x => x.Key, x => x.Value), transaction, timeout);
         }
 
         public Task<int> InsertAsync(object data, IDbTransaction transaction = null, int? timeout = null, CancellationToken cancellationToken = default)
         {
-            return ToXQuery().InsertAsync(data, transaction, timeout, cancellationToken);
+            return ToXQuery().InsertAsync(data, transaction, timeout);
         }
 
         public int Update(IEnumerable<KeyValuePair<string, object>> data, IDbTransaction transaction = null, int? timeout = null)
         {
-            return ToXQuery().Update(data, transaction, timeout);
+            return ToXQuery().Update(data.ToDictionary(x => x.Key, x => x.Value), transaction, timeout);
         }
 
         public int Update(object data, IDbTransaction transaction = null, int? timeout = null)
@@ -782,32 +783,32 @@ namespace Velvelio.Database.Eloquent
 
         public Task<int> UpdateAsync(IEnumerable<KeyValuePair<string, object>> data, IDbTransaction transaction = null, int? timeout = null, CancellationToken cancellationToken = default)
         {
-            return ToXQuery().UpdateAsync(data, transaction, timeout, cancellationToken);
+            return ToXQuery().UpdateAsync(data.ToDictionary(x => x.Key, x => x.Value), transaction, timeout);
         }
 
         public Task<int> UpdateAsync(object data, IDbTransaction transaction = null, int? timeout = null, CancellationToken cancellationToken = default)
         {
-            return ToXQuery().UpdateAsync(data, transaction, timeout, cancellationToken);
+            return ToXQuery().UpdateAsync(data, transaction, timeout);
         }
 
         public bool Exists(IDbTransaction transaction = null, int? timeout = null)
         {
-            return ToXQuery().Exists(transaction, timeout);
+            return Count<long>(null, transaction, timeout) > 0;
         }
 
         public bool NotExist(IDbTransaction transaction = null, int? timeout = null)
         {
-            return ToXQuery().NotExist(transaction, timeout);
+            return !Exists(transaction, timeout);
         }
 
         public Task<bool> ExistsAsync(IDbTransaction transaction = null, int? timeout = null, CancellationToken cancellationToken = default)
         {
-            return ToXQuery().ExistsAsync(transaction, timeout, cancellationToken);
+            return Task.Run(() => Exists(transaction, timeout), cancellationToken);
         }
 
         public Task<bool> NotExistsAsync(IDbTransaction transaction = null, int? timeout = null, CancellationToken cancellationToken = default)
         {
-            return ToXQuery().NotExistAsync(transaction, timeout, cancellationToken);
+            return Task.Run(() => NotExist(transaction, timeout), cancellationToken);
         }
 
         public void Chunk(int chunkSize, Func<IEnumerable<TModel>, int, bool> func, IDbTransaction transaction = null, int? timeout = null)
@@ -855,22 +856,22 @@ namespace Velvelio.Database.Eloquent
 
         public int Increment(string column, int value = 1, IDbTransaction transaction = null, int? timeout = null)
         {
-            return ToXQuery().Increment(column, value, transaction, timeout);
+            return model.GetQueryFactory().Execute(AsIncrement(column, value).ToXQuery(), transaction, timeout);
         }
 
         public Task<int> IncrementAsync(string column, int value = 1, IDbTransaction transaction = null, int? timeout = null, CancellationToken cancellationToken = default)
         {
-            return ToXQuery().IncrementAsync(column, value, transaction, timeout, cancellationToken);
+            return Task.Run(() => Increment(column, value, transaction, timeout), cancellationToken);
         }
 
         public int Decrement(string column, int value = 1, IDbTransaction transaction = null, int? timeout = null)
         {
-            return ToXQuery().Decrement(column, value, transaction, timeout);
+            return Increment(column, -value, transaction, timeout);
         }
 
         public Task<int> DecrementAsync(string column, int value = 1, IDbTransaction transaction = null, int? timeout = null, CancellationToken cancellationToken = default)
         {
-            return ToXQuery().DecrementAsync(column, value, transaction, timeout, cancellationToken);
+            return Task.Run(() => Decrement(column, value, transaction, timeout), cancellationToken);
         }
 
         public bool HasOffset(string engineCode = null)

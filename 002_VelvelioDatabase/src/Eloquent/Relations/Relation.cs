@@ -74,7 +74,7 @@ namespace Velvelio.Database.Eloquent.Relations
         {
             // We don't want any specific callback here, just call the generic WithRelation
             // method that registers the relation name
-            base.WithRelation(name, null);
+            base.WithRelation(name, scope: null);
         }
 
         public abstract void Match(IEnumerable<IModel> models, IEnumerable<TRelated> results, string relationName);
