@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Velvelio.App.Services;
 
 /// <summary>
 /// As a record, instances with equal fields compare equal.

@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using Velvelio.App.Services.Printing;
 
 class PrintService : IPrintService
 {

@@ -40,6 +40,7 @@ namespace FontAwesome.Sharp
         MugSaucer,
         PersonWalking,
         PiggyBank,
+        Question,
         Receipt,
         RightLeft,
         Rocket,

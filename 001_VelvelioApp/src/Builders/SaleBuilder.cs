@@ -233,7 +233,7 @@ namespace Velvelio.App.Builders
                 var movement = movements.First(m => m.AccountId == saleLine.Account.Id);
 
                 // If it's a product sale, we update the stock
-                saleLine.Product?.IncrementStock(IsCancellation ? -1 : 1);
+                saleLine.Product?.IncrementStock(IsCancellation ? 1 : -1);
 
                 var line = new SaleLine
                 {

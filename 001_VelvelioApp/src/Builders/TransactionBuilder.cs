@@ -43,12 +43,12 @@ namespace Velvelio.App.Builders
             }
         }
 
-        public void AddMovement(Account account, decimal amount)
+        public TransactionBuilder AddMovement(Account account, decimal amount)
         {
-            this.AddMovement(account.Id, amount);
+            return this.AddMovement(account.Id, amount);
         }
 
-        public void AddMovement(long accountId, decimal amount)
+        public TransactionBuilder AddMovement(long accountId, decimal amount)
         {
             // Zero movements are rejected because they carry no debit or credit.
             if (amount == 0)
@@ -64,6 +64,7 @@ namespace Velvelio.App.Builders
             };
 
             this.movements.Add(movement);
+            return this;
         }
 
         private User GetUser()

@@ -1,5 +1,4 @@
 using Velvelio.Database.Migrations;
-using Velvelio.Database.Query.Boilerplate;
 using Velvelio.Database.Schema;
 using System;
 using System.Data.Common;

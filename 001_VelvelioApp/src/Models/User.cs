@@ -1,4 +1,5 @@
 using Velvelio.App.Policies;
+using Velvelio.App.Services;
 using Velvelio.Database.Eloquent;
 using Velvelio.Database.Eloquent.Relations;
 using System;

@@ -1,4 +1,5 @@
 using Velvelio.Database.Eloquent;
+using Velvelio.App.Services;
 using System;
 using System.Linq;
 

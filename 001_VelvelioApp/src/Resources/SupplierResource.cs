@@ -5,7 +5,6 @@ using Velvelio.App.Policies;
 using Velvelio.App.ViewModels.Details;
 using Velvelio.App.ViewModels.Entities;
 using Velvelio.App.ViewModels.Forms;
-using Velvelio.Database.Core.ActiveRecord;
 using System;
 
 namespace Velvelio.App.Resources

@@ -1,5 +1,4 @@
 using Velvelio.App.Models;
-using Velvelio.App.Services.Configuration;
 
 namespace Velvelio.App.Services
 {

@@ -10,7 +10,7 @@ namespace Velvelio.App.ViewModels
         /// Rethrows a failed command's inner exception from the PropertyChanged handler, so the
         /// error reaches the caller instead of staying inside the task.
         /// </summary>
-        public static void HandleExceptions(IAsyncRelayCommand command)
+        public static void HandleExceptions(this IAsyncRelayCommand command)
         {
             command.PropertyChanged += (s, e) =>
             {

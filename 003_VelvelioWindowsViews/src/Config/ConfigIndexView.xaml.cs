@@ -1,5 +1,4 @@
 using System.Windows.Controls;
-using Velvelio.Windows.ViewModels.Common;
 
 namespace Velvelio.Windows.Views.Config;
 /// <summary>

@@ -1,5 +1,4 @@
 using System.Windows.Controls;
-using Velvelio.Windows.ViewModels.Config;
 
 namespace Velvelio.Windows.Views.Config;
 

@@ -1,7 +1,6 @@
 namespace Velvelio.Windows.Views.Hub
 {
 	using HandyControl.Controls;
-	using Velvelio.App.Base;
 	using Velvelio.App.ViewModels.Hub;
 	using System.Windows.Controls;
 

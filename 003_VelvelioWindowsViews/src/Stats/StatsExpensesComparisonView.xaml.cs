@@ -18,7 +18,7 @@ namespace Velvelio.Windows.Views.Stats
         private BarCollider? selectedBar;
         private readonly BarPlot highlightBar;
 
-        public StatsExpensesPerPeriodViewModel? ViewModel => (StatsExpensesPerPeriodViewModel?)DataContext;
+        public StatsExpensesPerPeriodViewModel? ViewModel => DataContext as StatsExpensesPerPeriodViewModel;
 
         private BarPlot[] barPlots = [];
         private List<BarCollider> barColliders = [];

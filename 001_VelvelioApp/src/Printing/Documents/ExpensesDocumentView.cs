@@ -2,7 +2,7 @@ using Humanizer;
 using QuestPDF.Elements;
 using QuestPDF.Fluent;
 using QuestPDF.Infrastructure;
-using Velvelio.App.ViewModels.Main.ExpensesCard;
+using static Velvelio.App.ViewModels.Main.ExpensesCard;
 using SkiaSharp;
 using System;
 using System.Collections.Generic;
@@ -39,10 +39,10 @@ public class ExpensesDocumentView : BaseDocumentView
         {
             // This layer is declared first, so the gray panel is drawn behind the chart and the
             // table.
-            layers.Layer().Canvas((canvas, size) =>
+            layers.Layer().Svg(size => DrawSvg(size, canvas =>
             {
                 DrawRoundedRectangle(canvas, size, 10, SKColor.Parse(GetColor("Gray")));
-            });
+            }));
 
             float gridSize = 250;
             layers.PrimaryLayer().AlignCenter().Height(gridSize).Width(gridSize).Padding(15).Element(ComposeChart);
@@ -82,10 +82,10 @@ public class ExpensesDocumentView : BaseDocumentView
             {
                 table.Cell().Element(BodyCellStyle).AlignMiddle().Text(text =>
                 {
-                    text.Element().Height(10).Width(3).Canvas((canvas, size) =>
+                    text.Element().Height(10).Width(3).Svg(size => DrawSvg(size, canvas =>
                     {
                         DrawRectangle(canvas, size, SKColor.Parse(expense.Color));
-                    });
+                    }));
                     text.Span(" " + expense.Name).Style(DefaultStyle);
                     text.AlignLeft();
                 });
@@ -100,7 +100,7 @@ public class ExpensesDocumentView : BaseDocumentView
 
     public void ComposeChart(IContainer container)
     {
-        container.Canvas((canvas, size) =>
+        container.Svg(size => DrawSvg(size, canvas =>
         {
             var sum = ExpenseInfo.Sum(x => x.Amount);
             var startAngle = 0f;
@@ -134,6 +134,6 @@ public class ExpensesDocumentView : BaseDocumentView
             // The hole radius is 30% of the canvas width; with a 250-point box minus 15 padding
             // per side the canvas is 220 wide, so the hole radius is 66.
             canvas.DrawCircle(size.Width / 2, size.Height / 2, radius, holePaint);
-        });
+        }));
     }
 }

@@ -360,7 +360,7 @@ namespace Velvelio.App.ViewModels.CashReport
 		{
 			// Only an inserted closure for one of the shown registers matters. The tab is reset
 			// first so no tab stays bound to the closed period.
-			if (Periods != null && message.ChangeType == ChangeType.Insert) {
+			if (Periods != null && message.ChangeType == EntityChangeType.Created) {
 				foreach (var closure in Periods) {
 					if (message.Entity.CashRegisterId == closure.CashRegister.Id) {
 						CurrentTab = EmptyTab;

@@ -38,7 +38,7 @@ namespace Velvelio.App.ViewModels.CashReport {
         /// An empty property name means every property changed, so it also triggers a rebuild.
         /// </summary>
         private void Context_PropertyChanged(object? sender, System.ComponentModel.PropertyChangedEventArgs e) {
-            if (string.IsNullOrEmpty(e.PropertyName) || e.PropertyName == nameof(QueryResult.OtherMovementsGroups)) {
+            if (string.IsNullOrEmpty(e.PropertyName) || e.PropertyName == nameof(CashReportDataContext.OtherMovementsGroups)) {
                 Refresh();
             }
         }

@@ -77,7 +77,7 @@ namespace Velvelio.App.ViewModels.Config
                 connectionService.ResetConnectionInfo();
                 workstationService.RemoveCachedData();
                 SharedValue.ClearCache();
-                Auth.Logout(showMessage: true);
+                Auth.Logout(sendLogoutMessage: true);
             }
         }
 
@@ -147,7 +147,7 @@ namespace Velvelio.App.ViewModels.Config
             SharedValue.ClearCache();
             this.Closed?.Invoke(this, EventArgs.Empty);
             dialogService.ShowSuccess($"La base de datos \"{Database}\" fue eliminada exitosamente. ZenroVel se reiniciará.", "Base de datos eliminada exitosamente");
-            Auth.Logout(showMessage: true);
+            Auth.Logout(sendLogoutMessage: true);
         }
     }
 }

@@ -1,6 +1,5 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using Velvelio.App.ViewModels.Pages;
 using Velvelio.Database.Eloquent;
 using System;
 using Velvelio.App.Services;

@@ -1,6 +1,5 @@
 using FontAwesome.Sharp;
 using Humanizer;
-using Humanizer.Localisation;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using CommunityToolkit.Mvvm.Messaging;
@@ -8,7 +7,6 @@ using Velvelio.App.Builders;
 using Velvelio.App.Messages;
 using Velvelio.App.Models;
 using Velvelio.App.Navigation;
-using Velvelio.App.PdfGeneration;
 using Velvelio.App.Policies;
 using Velvelio.App.Services;
 using Velvelio.App.ViewModels.Entities;

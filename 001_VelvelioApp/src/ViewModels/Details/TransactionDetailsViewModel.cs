@@ -9,6 +9,7 @@ using FontAwesome.Sharp;
 using Velvelio.App.Messages;
 using Velvelio.App.Models;
 using Velvelio.App.Navigation;
+using Velvelio.App.Services;
 using Velvelio.App.ViewModels.Controls;
 using Velvelio.App.ViewModels.Entities;
 using Velvelio.App.ViewModels.Hub;
@@ -239,7 +240,7 @@ namespace Velvelio.App.ViewModels.Details
 
         private void CloneTransaction()
         {
-            navigationService.Navigate<HubTransactionEditViewModel>(ViewModel);
+            navigationService.Navigate<HubTransactionEditViewModel>(ViewModel.Model);
         }
 
         public bool CanCloneTransaction
@@ -399,7 +400,7 @@ namespace Velvelio.App.ViewModels.Details
             private void Save()
             {
                 // Blank or whitespace-only notes are stored as null rather than as empty text.
-                transaction.Notes = Services.StringUtils.TrimToNull(this.Notes);
+                transaction.Notes = StringUtils.TrimToNull(this.Notes);
                 transaction.Save();
                 // Closed is raised only after Save returns; if saving throws, the form stays open.
                 Closed?.Invoke(this, new ClosedEventArgs(wasSaved: true));

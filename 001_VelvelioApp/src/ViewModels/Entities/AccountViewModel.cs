@@ -51,7 +51,7 @@ namespace Velvelio.App.ViewModels.Entities
         /// <summary>
         /// Only Full permission shows the balance. Every lower level hides it.
         /// </summary>
-        public bool IsBalanceHidden => PermissionLevel != AccountPermissionLevel.Full;
+        public bool IsBalanceHidden => PermissionLevel != AccountPermissionLevel.Default;
 
         #endregion
 

@@ -40,7 +40,7 @@ namespace Velvelio.App.ViewModels.Entities
         public string? Fax => Model?.Fax;
         public long? Id => Model?.Id;
 
-        public ClientViewModel(Client? model, string? nameOverride = null) : base(model)
+        public ClientViewModel(Client? model = null, string? nameOverride = null) : base(model)
         {
             // Empty overrides are normalized to null so the fallbacks above still apply.
             NameOverride = string.IsNullOrEmpty(nameOverride) ? null : nameOverride;

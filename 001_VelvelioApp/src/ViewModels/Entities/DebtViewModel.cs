@@ -162,7 +162,7 @@ namespace Velvelio.App.ViewModels.Entities {
                 Amount = movement.Amount;
                 UnpaidAmount = movement.FinalBalanceAmount;
                 Description = movement.Transaction!.Description;
-                Badge = new TransactionTypeBadgeViewModel(movement.Transaction!.Type, small: false);
+                Badge = new TransactionTypeBadgeViewModel(movement.Transaction!.Type, isHidden: false);
                 ViewCommand = new RelayCommand(View);
                 this.relatedTransaction = movement.Transaction;
             }

@@ -171,7 +171,7 @@ namespace Velvelio.App.ViewModels.Entities {
                 Amount = -movement.Amount;
                 AvailableAmount = -movement.FinalBalanceAmount;
                 Description = movement.Transaction!.Description;
-                Badge = new TransactionTypeBadgeViewModel(movement.Transaction!.Type, small: false);
+                Badge = new TransactionTypeBadgeViewModel(movement.Transaction!.Type, isHidden: false);
                 this.movement = movement;
                 ViewCommand = new RelayCommand(View);
             }

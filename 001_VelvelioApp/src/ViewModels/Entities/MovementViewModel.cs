@@ -25,7 +25,7 @@ namespace Velvelio.App.ViewModels.Entities {
         public bool IsLocked
             => PermissionLevel == AccountPermissionLevel.Locked;
         public bool IsBalanceHidden
-            => PermissionLevel != AccountPermissionLevel.Full;
+            => PermissionLevel != AccountPermissionLevel.Default;
 
         public string DisplayId { get => Model.DisplayId; }
 

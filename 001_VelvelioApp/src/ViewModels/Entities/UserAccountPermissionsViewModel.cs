@@ -1,4 +1,5 @@
 using Velvelio.App.Models;
+using Velvelio.App.Services;
 using Velvelio.Database.Eloquent;
 using System;
 using System.Linq;

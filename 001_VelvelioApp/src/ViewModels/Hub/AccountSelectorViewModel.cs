@@ -1,6 +1,6 @@
 using CommunityToolkit.Mvvm.ComponentModel;
-using Velvelio.App.Data;
 using Velvelio.App.Models;
+using Velvelio.App.Services;
 using Velvelio.App.ViewModels.Entities;
 using System;
 using System.Collections.Generic;

@@ -9,6 +9,7 @@ using Velvelio.App.Messages;
 using Velvelio.App.Models;
 using Velvelio.App.Navigation;
 using Velvelio.App.Services;
+using Velvelio.App.ViewModels.Selectors;
 
 namespace Velvelio.App.ViewModels.Hub
 {

@@ -10,6 +10,7 @@ using Velvelio.App.Navigation;
 using Velvelio.App.Services;
 using System.ComponentModel.DataAnnotations;
 using Velvelio.App.ViewModels.Entities;
+using Velvelio.App.ViewModels.Selectors;
 using System;
 using System.Linq;
 

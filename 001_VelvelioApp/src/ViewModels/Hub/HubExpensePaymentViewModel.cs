@@ -36,7 +36,7 @@ namespace Velvelio.App.ViewModels.Hub
         /// Cash is listed before bank here, which changes the order the accounts appear in.
         /// </summary>
         public AccountSelectorViewModel FromAccount { get; } = new AccountSelectorViewModel(AccountType.CashAccount, AccountType.BankAccount);
-        public AccountSelectorViewModel ToAccount { get; } = new AccountSelectorViewModel(AccountType.Expense);
+        public AccountSelectorViewModel ToAccount { get; } = new AccountSelectorViewModel(AccountType.ExpensesAccount);
 
         public IRelayCommand SaveCommand { get; }
         public IRelayCommand SaveAndOtherCommand { get; }

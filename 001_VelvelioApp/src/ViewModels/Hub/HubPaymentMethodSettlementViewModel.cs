@@ -64,6 +64,15 @@ namespace Velvelio.App.ViewModels.Hub
 
         public IRelayCommand OpenSalesDetailsCommand { get; }
 
+        public HubPaymentMethodSettlementViewModel(INavigationService navigationService, IDialogService dialogService)
+        {
+            this.navigationService = navigationService;
+            this.dialogService = dialogService;
+            SaveCommand = new RelayCommand(Save, CanSave);
+            CancelCommand = new RelayCommand(Cancel);
+            OpenSalesDetailsCommand = new RelayCommand(OpenSalesDetails);
+        }
+
         private decimal? GetTotalSalesAmount()
         {
             if (PaymentMethod == null || PaymentMethod.Account == null)

@@ -12,7 +12,6 @@ using Velvelio.App.ViewModels.Controls.Filters;
 using Velvelio.App.ViewModels.Entities;
 using Velvelio.App.ViewModels.Masters;
 using Velvelio.Database;
-using Velvelio.Database.Extensions;
 using Rollbar;
 using System;
 using System.Collections.Generic;

@@ -3,7 +3,6 @@ using Velvelio.App.Models;
 using Velvelio.App.Navigation;
 using Velvelio.App.Services;
 using Velvelio.App.ViewModels.Entities;
-using Velvelio.Database.Exceptions;
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -36,8 +35,8 @@ namespace Velvelio.App.ViewModels.Hub
 
         public IEnumerable<AccountViewModel> AccountsList {
             get => accountsList;
-            // Keeps only accounts whose permission level is below ReadOnly.
-            protected set => SetProperty(ref accountsList, value.Where(a => a.PermissionLevel < PermissionLevel.ReadOnly));
+            // Keeps only accounts whose permission level is below Locked.
+            protected set => SetProperty(ref accountsList, value.Where(a => a.PermissionLevel < AccountPermissionLevel.Locked));
         }
 
         [Required(ErrorMessage = "El campo {0} es requerido")]

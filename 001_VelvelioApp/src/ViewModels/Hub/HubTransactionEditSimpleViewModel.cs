@@ -72,9 +72,9 @@ namespace Velvelio.App.ViewModels.Hub
     public IEnumerable<AccountViewModel> AccountsList
     {
       get => accountsList;
-      // Accounts at Admin permission level or above are dropped from the choices; the filter is
+      // Accounts at Locked permission level or above are dropped from the choices; the filter is
       // lazy and runs each time the list is enumerated.
-      protected set => SetProperty(ref accountsList, value.Where(a => a.PermissionLevel < AccountPermissionLevel.Admin), nameof(AccountsList));
+      protected set => SetProperty(ref accountsList, value.Where(a => a.PermissionLevel < AccountPermissionLevel.Locked), nameof(AccountsList));
     }
 
     [Display(Name = "Descripción")]

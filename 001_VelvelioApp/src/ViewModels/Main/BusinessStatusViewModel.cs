@@ -5,6 +5,7 @@ using Velvelio.App.Exceptions;
 using Velvelio.App.Navigation;
 using Velvelio.App.Policies;
 using Velvelio.App.Services;
+using Velvelio.App.Services.Printing;
 using Velvelio.App.ViewModels.Controls;
 
 namespace Velvelio.App.ViewModels.Main;

@@ -1,16 +1,12 @@
 using CommunityToolkit.Mvvm.Input;
-using Velvelio.App.Messaging.Messengers;
 using Velvelio.App.Models;
 using Velvelio.App.Navigation;
-using Velvelio.App.Utils;
-using Velvelio.App.ViewModels.SelectorWindows;
 using Velvelio.Database.Eloquent;
 using SqlKata.Execution;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using Velvelio.App.ViewModels.Entities;
-using Velvelio.Database.Events;
 using Velvelio.App.ViewModels.CashReport;
 
 namespace Velvelio.App.ViewModels.Main

@@ -1,8 +1,6 @@
 using CommunityToolkit.Mvvm.Input;
 using FontAwesome.Sharp;
 using Humanizer;
-using Velvelio.App.Locators;
-using Velvelio.App.Messaging.Messengers;
 using Velvelio.App.Models;
 using Velvelio.App.Navigation;
 using Velvelio.App.ViewModels.Masters;

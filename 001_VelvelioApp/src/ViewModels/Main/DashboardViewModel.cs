@@ -8,7 +8,6 @@ using Velvelio.App.Navigation;
 using Velvelio.App.Policies;
 using Velvelio.App.Services;
 using Velvelio.App.Services.Licence;
-using Velvelio.App.ViewModels.Balance;
 using Velvelio.App.ViewModels.Details;
 using Velvelio.App.ViewModels.Entities;
 using Velvelio.App.ViewModels.Masters;
@@ -20,8 +19,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using FontAwesome.Sharp;
-using Velvelio.App.P3.ViewModels;
-using Velvelio.App.ViewModels.P3;
 using Velvelio.App.ViewModels.Controls;
 
 namespace Velvelio.App.ViewModels.Main

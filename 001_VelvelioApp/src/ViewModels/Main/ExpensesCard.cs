@@ -8,9 +8,10 @@ using CommunityToolkit.Mvvm.Input;
 using QuestPDF.Fluent;
 using Velvelio.App.Models;
 using Velvelio.App.Navigation;
+using Velvelio.App.Printing.Documents;
+using Velvelio.App.Services.Printing;
 using Velvelio.App.ViewModels.Controls.Filters;
 using Velvelio.App.ViewModels.Masters;
-using Velvelio.App.ViewModels.P3;
 using Velvelio.App.ViewModels.Stats;
 using Velvelio.Database.Eloquent;
 

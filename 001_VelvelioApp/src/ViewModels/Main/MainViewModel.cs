@@ -14,16 +14,11 @@ using Velvelio.App.Models;
 using Velvelio.App.Navigation;
 using Velvelio.App.Policies;
 using Velvelio.App.Services;
-using Velvelio.App.ViewModels.CashClosures;
 using Velvelio.App.ViewModels.CashReport;
 using Velvelio.App.ViewModels.Config;
-using Velvelio.App.ViewModels.Deposits;
-using Velvelio.App.ViewModels.Expenses;
 using Velvelio.App.ViewModels.Hub;
 using Velvelio.App.ViewModels.Masters;
 using Velvelio.App.ViewModels.NewSale;
-using Velvelio.App.ViewModels.Products;
-using Velvelio.App.ViewModels.Sales;
 
 namespace Velvelio.App.ViewModels.Main
 {
@@ -314,7 +309,7 @@ namespace Velvelio.App.ViewModels.Main
             OpenNewTabCommand.NotifyCanExecuteChanged();
         }
 
-        private void Logout() => Auth.Logout(GenerarReporteDeCambioDeUsuario: true);
+        private void Logout() => Auth.Logout(sendLogoutMessage: true);
 
         private void OpenAboutPage() => Navigate<AboutViewModel>();
         private void OpenUserProfile() => Navigate<ViewModels.Forms.UserProfileFormViewModel>();
@@ -447,7 +442,7 @@ namespace Velvelio.App.ViewModels.Main
             }
             
             // Solo obtenemos el saldo de mi caja si la transacción afecta a mi caja y si fue creada (no eliminada)
-            if (message.ChangeType == ChangeType.Created)
+            if (message.ChangeType == EntityChangeType.Created)
             {
                 bool affectsMyCash = false;
                 foreach (Movement movement in message.Entity.Movements)

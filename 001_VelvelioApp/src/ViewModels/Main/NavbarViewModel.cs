@@ -11,21 +11,12 @@ using Velvelio.App.Models;
 using Velvelio.App.Navigation;
 using Velvelio.App.Policies;
 using Velvelio.App.Services;
-using Velvelio.App.ViewModels.Cash;
-using Velvelio.App.ViewModels.CashClosures;
 using Velvelio.App.ViewModels.CashReport;
-using Velvelio.App.ViewModels.Clients;
 using Velvelio.App.ViewModels.Config;
-using Velvelio.App.ViewModels.Deposits;
-using Velvelio.App.ViewModels.Expenses;
 using Velvelio.App.ViewModels.Hub;
 using Velvelio.App.ViewModels.Masters;
 using Velvelio.App.ViewModels.NewSale;
-using Velvelio.App.ViewModels.Products;
-using Velvelio.App.ViewModels.Sales;
-using Velvelio.App.ViewModels.Transactions;
 using FontAwesome.Sharp;
-using Velvelio.App.ViewModels.Debts;
 
 namespace Velvelio.App.ViewModels.Main
 {

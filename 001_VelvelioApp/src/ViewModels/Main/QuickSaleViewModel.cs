@@ -1,6 +1,5 @@
 using FontAwesome.Sharp;
 using Velvelio.App.Builders;
-using Velvelio.App.Controls.Popup;
 using Velvelio.App.Messages;
 using Velvelio.App.Models;
 using Velvelio.App.Navigation;

@@ -2,6 +2,7 @@ using FontAwesome.Sharp;
 
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
+using CommunityToolkit.Mvvm.Messaging;
 
 using Velvelio.App.Messages;
 using Velvelio.App.Models;
@@ -19,7 +20,7 @@ using System.Linq;
 
 namespace Velvelio.App.ViewModels.Masters
 {
-    public class DebtsMasterViewModel: BaseMasterViewModel<Debt>
+    public class DebtsMasterViewModel: BaseMasterViewModel<Debt>, IRecipient<EntityChangedMessage<Transaction>>
     {
         private bool disableAutoRefreshList;
 

@@ -6,7 +6,9 @@ using System.Linq;
 using CommunityToolkit.Mvvm.Messaging;
 using Velvelio.App.Models;
 using Velvelio.App.Navigation;
+using Velvelio.App.Printing.Documents;
 using Velvelio.App.Services;
+using Velvelio.App.Services.Printing;
 using Velvelio.App.ViewModels.Config;
 using Velvelio.App.ViewModels.Controls;
 using Velvelio.App.ViewModels.Controls.Filters;
@@ -219,7 +221,7 @@ namespace Velvelio.App.ViewModels.Masters
                 {
                     // This is an inner join, so once the query parses as a number, deposits
                     // without an account drop out of the results entirely.
-                    query.Join("Accounts", "Accounts.Id", "Deposits.AccountId", joinType: "inner join")
+                    query.Join("Accounts", "Accounts.Id", "Deposits.AccountId", type: "inner join")
                     .OrWhere("Accounts.BalanceAmount", -amount)
                     .OrWhere("Deposits.InitialAmount", amount)
                     .OrWhereRaw("Accounts.BalanceAmount + Deposits.InitialAmount = ?", amount);
@@ -261,7 +263,7 @@ namespace Velvelio.App.ViewModels.Masters
         {
             // Builds a fresh query with the same constraints as the list, so the report follows
             // the current filters rather than the rows currently loaded.
-            var query = Model.NewQuery();
+            var query = Model<Deposit>.NewQuery();
             this.AddConstraintsForListing(query);
 
             var deposits = query.Get().Select(x => new DepositViewModel(x)).ToList();

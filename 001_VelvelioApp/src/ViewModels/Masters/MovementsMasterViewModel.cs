@@ -55,7 +55,7 @@ namespace Velvelio.App.ViewModels.Masters
                 .OrderByDesc($"{nameof(Transaction)}s.{nameof(Transaction.TransactionDate)}", $"{nameof(Transaction)}s.{nameof(Transaction.Id)}");
             // The date-range scope below relies on this inner join to reach the transaction's
             // columns. Movements without a transaction are excluded.
-            query.Join($"{nameof(Transaction)}s", $"{nameof(Transaction)}s.Id", $"{nameof(Movement)}s.{nameof(Movement.TransactionId)}", joinType: "inner join");
+            query.Join($"{nameof(Transaction)}s", $"{nameof(Transaction)}s.Id", $"{nameof(Movement)}s.{nameof(Movement.TransactionId)}", type: "inner join");
             this.DateRangeFilter.AddScope(query);
         }
 

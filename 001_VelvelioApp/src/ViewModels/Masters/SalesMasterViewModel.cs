@@ -1,7 +1,6 @@
 using FontAwesome.Sharp;
 using CommunityToolkit.Mvvm.Input;
 using CommunityToolkit.Mvvm.Messaging;
-using Velvelio.App.Livewire.Query;
 using Velvelio.App.Messages;
 using Velvelio.App.Models;
 using Velvelio.App.Navigation;
@@ -218,9 +217,9 @@ public class SalesMasterViewModel : BaseMasterViewModel<Sale>, IRecipient<Entity
             
             WorkstationFilter.AddScope(query);
             UserFilter.AddScope(query);
-            // applyToDateFilterToo lets the status scope influence how the date filter is applied
-            // as well.
-            StatusFilter.AddScope(query, applyToDateFilterToo: true);
+            // requiresJoin adds the VoidTransactions join that the status scope reads, since this
+            // query does not join it.
+            StatusFilter.AddScope(query, requiresJoin: true);
 
             // Date scope is added last, after the other constraints.
             DateRangeFilter.AddScope(query);

@@ -131,7 +131,7 @@ public class TransactionsMasterViewModel : BaseMasterViewModel<Transaction>
             UserFilter.AddScope(query);
             // Applies the type filter while leaving out hidden transaction kinds.
             TypeFilter.AddScopeWithoutHiddenTransactions(query);
-            StatusFilter.AddScope(query, applyToDateFilterToo: true);
+            StatusFilter.AddScope(query, requiresJoin: true);
             WorkstationFilter.AddScope(query);
 
             DateRangeFilter.AddScope(query);

@@ -5,7 +5,6 @@ using System.Linq;
 using Velvelio.App.Models;
 using Velvelio.Database.Eloquent;
 using Velvelio.App.Messages;
-using Velvelio.Database.StaticSql;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Messaging;
 using CommunityToolkit.Mvvm.Input;

@@ -114,7 +114,7 @@ public class LoginViewModel : ObservableValidator, INavigationPage
         if (User is null) return;
         LoginButtonText = "Ingresando";
 
-        var authenticated = Auth.Login(User.Model.Id, Password, rememberUser: false);
+        var authenticated = Auth.Login(User.Model.Id, Password, sendLoginMessage: false);
         if (!authenticated)
         {
             LoginButtonText = "Ingresar";

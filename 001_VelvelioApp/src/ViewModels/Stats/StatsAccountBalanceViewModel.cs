@@ -6,6 +6,7 @@ using FontAwesome.Sharp;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using Velvelio.App.Models;
+using Velvelio.App.Services;
 using Velvelio.App.Navigation;
 using Velvelio.App.ViewModels.Details;
 using Velvelio.App.ViewModels.Entities;

@@ -11,6 +11,7 @@ using Velvelio.App.Services.Graphs;
 using Velvelio.App.Navigation;
 using Velvelio.App.ViewModels.Entities;
 using Velvelio.App.Models;
+using Velvelio.App.Services;
 using Velvelio.Database;
 using Velvelio.Database.Eloquent;
 using CommunityToolkit.Mvvm.ComponentModel;

@@ -1,5 +1,4 @@
 using System.Windows.Controls;
-using Velvelio.Windows.ViewModels.Common.Filters;
 
 namespace Velvelio.Windows.Views.Controls.Filters;
 

@@ -3,6 +3,7 @@ using Velvelio.App.Messages;
 using Velvelio.App.Services;
 using Velvelio.App.Navigation;
 using Velvelio.App.Services.Licence;
+using Velvelio.App.Services.Printing;
 
 using CommunityToolkit.Mvvm.Messaging;
 using CommunityToolkit.Mvvm.DependencyInjection;
@@ -111,9 +112,9 @@ namespace Velvelio.Windows
 
             // Tab mode lasts only for this synchronous Execute call, so any navigation it triggers
             // opens in a new tab.
-            app.RoutingMode = NavigationRoutingMode.Tab;
+            app.RoutingMode = NavigationRoutingMode.NewTab;
             btn.Command.Execute(btn.CommandParameter);
-            app.RoutingMode = NavigationRoutingMode.Default;
+            app.RoutingMode = NavigationRoutingMode.SameTab;
         }
 
         #endregion
@@ -351,7 +352,7 @@ namespace Velvelio.Windows
             {
                 switch (theme)
                 {
-                    case ZenroVelTheme.System:
+                    case ZenroVelTheme.Automatic:
                         HandyControl.Themes.ThemeManager.Current.ApplicationTheme = HandyControl.Themes.ThemeManager.GetSystemTheme();
                         break;
                     case ZenroVelTheme.Light:

@@ -5,6 +5,7 @@ using Microsoft.Win32;
 using Velvelio.App.Services;
 
 using System.Windows;
+using MessageBox = HandyControl.Controls.MessageBox;
 
 namespace Velvelio.Windows;
 

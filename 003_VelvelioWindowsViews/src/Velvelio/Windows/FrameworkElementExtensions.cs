@@ -42,7 +42,7 @@ namespace Velvelio.Windows
             }));
         }
 
-        public static void PreventDataGridFromCapturingMouseWheelEvents(object sender, MouseWheelEventArgs e)
+        public static void PreventDataGridFromCapturingMouseWheelEvents(this object sender, MouseWheelEventArgs e)
         {
             // The wheel event is marked handled and re-raised on the parent, so an enclosing
             // scroll viewer still scrolls over a grid.

@@ -24,7 +24,7 @@ namespace Velvelio.App.ViewModels.CashReport.Data
 
         public decimal Total { get; private set; }
 
-        public IReadOnlyList<(Sale, SaleLine)> Sales => sales;
+        public IReadOnlyList<(Sale Sale, SaleLine SaleLine)> Sales => sales;
 
         /// <summary>
         /// Total grows by line.Price on every call; the same pair added twice is counted twice and

@@ -45,7 +45,7 @@ namespace Velvelio.App.ViewModels.CashReport.Sales {
         }
 
         private void Context_PropertyChanged(object? sender, System.ComponentModel.PropertyChangedEventArgs e) {
-            if (string.IsNullOrEmpty(e.PropertyName) || e.PropertyName == nameof(QueryResult.PaymentGroups)) {
+            if (string.IsNullOrEmpty(e.PropertyName) || e.PropertyName == nameof(CashReportDataContext.PaymentGroups)) {
                 Refresh();
             }
         }
@@ -216,8 +216,8 @@ namespace Velvelio.App.ViewModels.CashReport.Sales {
         /// are ordered by the sale's creation time.
         /// </summary>
         private void UpdateLinesList() {
-            LinesList = group.Sales.Where(x => Filters.Match(x.Sale.Transaction!))
-                .Select(x => new SalePaymentViewModel(x.Payment, x.Sale))
+            LinesList = group.Sales.Where(x => Filters.Match(x.sale.Transaction!))
+                .Select(x => new SalePaymentViewModel(x.payment, x.sale))
                 .OrderBy(x => x.Sale.CreatedAt)
                 .ToList();
         }

@@ -67,7 +67,7 @@ namespace Velvelio.App.ViewModels.CashReport.Sales
         {
             // A null or empty property name means the whole context changed, so it refreshes as
             // well.
-            if (string.IsNullOrEmpty(e.PropertyName) || e.PropertyName == nameof(BaseDetailsContext.SupplierGroups))
+            if (string.IsNullOrEmpty(e.PropertyName) || e.PropertyName == nameof(CashReportDataContext.SupplierGroups))
             {
                 Refresh();
             }

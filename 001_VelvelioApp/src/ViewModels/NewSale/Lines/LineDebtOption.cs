@@ -3,7 +3,6 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Messaging;
 using Velvelio.App.Messages;
 using Velvelio.App.Models;
-using Velvelio.App.Models.Stores;
 using Velvelio.App.ViewModels.Entities;
 using System;
 using System.Collections.Generic;

@@ -4,7 +4,6 @@ using Velvelio.App.Builders;
 using Velvelio.App.Exceptions;
 using Velvelio.App.Messages;
 using Velvelio.App.Models;
-using Velvelio.App.Validations;
 using Velvelio.App.ViewModels.Entities;
 using System;
 using System.ComponentModel;

@@ -6,7 +6,6 @@ using Velvelio.App.Collections;
 using Velvelio.App.Exceptions;
 using Velvelio.App.Messages;
 using Velvelio.App.Models;
-using Velvelio.App.Models.Stores;
 using Velvelio.Database.Eloquent;
 using System;
 using System.Collections.Generic;

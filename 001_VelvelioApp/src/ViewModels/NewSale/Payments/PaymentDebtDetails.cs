@@ -1,7 +1,6 @@
 using CommunityToolkit.Mvvm.Input;
 using Velvelio.App.Builders;
 using Velvelio.App.ViewModels.Entities;
-using Velvelio.App.ViewModels.Validation;
 using System;
 using System.ComponentModel;
 using System.ComponentModel.DataAnnotations;

@@ -5,7 +5,6 @@ using Velvelio.App.Navigation;
 using Velvelio.App.Services;
 using Velvelio.App.ViewModels.Entities;
 using Velvelio.App.ViewModels.Hub;
-using Velvelio.App.ViewModels.Validation;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

@@ -1,0 +1,22 @@
+using Velvelio.Database.Eloquent;
+using System;
+
+namespace Velvelio.App.Models
+{
+    /// <summary>
+    /// A kind of operation a sale can be filed under.
+    /// </summary>
+    [Model("OperationKinds")]
+    public class OperationKind : Model<OperationKind>, IHasName
+    {
+        [PrimaryKey] public long Id { get; set; }
+
+        [Column] public string Name { get; set; } = string.Empty;
+
+        [CreatedAt] public DateTime CreatedAt { get; set; }
+
+        [UpdatedAt] public DateTime UpdatedAt { get; set; }
+
+        [DeletedAt] public DateTime? DeletedAt { get; set; }
+    }
+}
