@@ -6,6 +6,8 @@ using System.Diagnostics.CodeAnalysis;
 using Velvelio.Database;
 using Velvelio.App.Migrations;
 using Microsoft.Data.Sqlite;
+using CommunityToolkit.Mvvm.Messaging;
+using Velvelio.App.Messages;
 
 #nullable enable
 namespace Velvelio.App.Services
@@ -46,6 +48,7 @@ namespace Velvelio.App.Services
                         DB.Connection()!.Logger -= OnQueryExecuted;
                     }
 
+                    var oldValue = connectionInfo;
                     connectionInfo = value;
 
                     if (value != null)
@@ -61,6 +64,8 @@ namespace Velvelio.App.Services
                         ));
                         DB.Connection()!.Logger += OnQueryExecuted;
                     }
+
+                    WeakReferenceMessenger.Default.Send(new ConnectionInfoChangedMessage(value!, oldValue!));
                 }
             }
         }
@@ -135,7 +140,10 @@ namespace Velvelio.App.Services
 
                 if (connectionInfo.Driver == DatabaseDriver.Sqlite)
                 {
-                    // DB.Connection() should be SqliteConnection and the database is in the file
+                    // DB.Connection() should be SqliteConnection and the database is in the file;
+                    // it stays open, so the raw BEGIN/COMMIT of a transaction share one session.
+                    if (DB.Connection()!.Connection!.State != System.Data.ConnectionState.Open)
+                        DB.Connection()!.Connection!.Open();
                     return true;
                 }
 
