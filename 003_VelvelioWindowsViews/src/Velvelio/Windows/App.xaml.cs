@@ -247,6 +247,8 @@ namespace Velvelio.Windows
                     )
                 );
 
+            Humanizer.Configuration.Configurator.Formatters.Register("es", new SpanishHumanizerFormatter());
+
             // This is to make the DatePicker use it as its culture
             HandyControl.Tools.ConfigHelper.Instance.SetLang("es");
         }
