@@ -179,7 +179,7 @@ namespace Velvelio.Tests
             Auth.Logout(false);
             SharedValue.ClearCache();
 
-            var info = Get<ConnectionService>().ConnectionInfo;
+            var info = Get<ConnectionService>().ConnectionInfo ?? ConnectionInfo;
             if (info != null && DB.DefaultConnection != null)
             {
                 if (info.Driver == DatabaseDriver.MySql)

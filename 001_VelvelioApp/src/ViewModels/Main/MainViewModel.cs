@@ -162,6 +162,7 @@ namespace Velvelio.App.ViewModels.Main
 
         private void OpenDebugPage()
         {
+            Navigate<DebugViewModel>();
         }
 
         public void InitializeFirstPage()
