@@ -110,22 +110,27 @@ public class TransactionsMasterViewModel : BaseMasterViewModel<Transaction>
                 .WithRelation("User")
                 .WithRelation("Workstation");
 
-            // Description and notes are matched anywhere in the text.
+            // Description and notes are matched anywhere in the text. The matches are grouped so
+            // the other filters still apply to them.
             if (SearchBar.SearchQuery is string searchQuery)
             {
-                query
-                    .WhereLike("Transactions.Description", $"%{searchQuery}%")
-                    .OrWhereLike("Transactions.Notes", $"%{searchQuery}%");
-
-                // For numeric queries, the Movements join is inner, so matching then lists only
-                // transactions that have movements; movement amounts match regardless of sign.
-                if (decimal.TryParse(searchQuery, out decimal amount))
+                query.Where(q =>
                 {
-                    query
-                        .OrWhere("Transactions.Amount", amount)
-                        .Join("Movements", "Transactions.Id", "Movements.TransactionId")
-                        .OrWhereRaw("ABS(Movements.Amount) = ?", amount);
-                }
+                    q
+                        .WhereLike("Transactions.Description", $"%{searchQuery}%")
+                        .OrWhereLike("Transactions.Notes", $"%{searchQuery}%");
+
+                    // For numeric queries, movement amounts match regardless of sign; a
+                    // transaction is listed once however many of its movements match.
+                    if (decimal.TryParse(searchQuery, out decimal amount))
+                    {
+                        q
+                            .OrWhere("Transactions.Amount", amount)
+                            .OrWhereExists(m => m.From("Movements").WhereColumns("Movements.TransactionId", "=", "Transactions.Id")
+                            .WhereRaw("ABS(Movements.Amount) = ?", amount));
+                    }
+                    return q;
+                });
             }
 
             UserFilter.AddScope(query);
