@@ -94,7 +94,7 @@ namespace Velvelio.App.ViewModels.Details
             // Only transactions with a movement on this debt's account trigger a reload.
             if (message.Entity.Movements.Any(m => m.AccountId == ViewModel.Model.AccountId))
             {
-                ViewModel.Model.Refresh();
+                ViewModel.Model.Refresh(true);
                 // Rebuilds the view model so derived values and command states reflect the
                 // reloaded data.
                 SetDebt(ViewModel.Model);
@@ -162,7 +162,7 @@ namespace Velvelio.App.ViewModels.Details
                 Closed?.Invoke(this, new FormClosedEventArgs(true));
             }
 
-            public bool ClientNameIsVisible => Debt.Client == null;
+            public bool ClientNameIsVisible => Debt.Model.Client == null;
 
             [Display(Name = "Nombre de Cliente")]
             public string? ClientName

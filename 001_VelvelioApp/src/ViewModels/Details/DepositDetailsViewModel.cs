@@ -99,7 +99,7 @@ namespace Velvelio.App.ViewModels.Details
             // Only transactions with a movement on this deposit's account trigger a reload.
             if (message.Entity.Movements.Any(m => m.AccountId == ViewModel.Model.AccountId))
             {
-                ViewModel.Model.Refresh();
+                ViewModel.Model.Refresh(true);
                 // Rebuilds the view model so derived values and command states reflect the
                 // reloaded data.
                 SetDeposit(ViewModel.Model);

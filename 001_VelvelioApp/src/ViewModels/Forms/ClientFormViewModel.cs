@@ -72,14 +72,15 @@ namespace Velvelio.App.ViewModels.Forms
 
 		/// <summary>
 		/// Phone, Fax and Mobile accept only phone-formatted text; validation runs on every set
-		/// because SetProperty is called with validate true.
+		/// because SetProperty is called with validate true. Empty text is kept as null, which
+		/// the attributes accept, so these fields stay optional.
 		/// </summary>
 		[Phone(ErrorMessage = "Debe ser un número de teléfono válido")]
 		[Display(Name = "Teléfono")]
 		public string Phone
 		{
 			get => phone;
-			set => SetProperty(ref phone, value, true);
+			set => SetProperty(ref phone, value == "" ? null : value, true);
 		}
 
 		[Phone(ErrorMessage = "Debe ser un número de teléfono válido")]
@@ -87,7 +88,7 @@ namespace Velvelio.App.ViewModels.Forms
 		public string Fax
 		{
 			get => fax;
-			set => SetProperty(ref fax, value, true);
+			set => SetProperty(ref fax, value == "" ? null : value, true);
 		}
 
 		[Phone(ErrorMessage = "Debe ser un número de teléfono válido")]
@@ -95,7 +96,7 @@ namespace Velvelio.App.ViewModels.Forms
 		public string Mobile
 		{
 			get => mobile;
-			set => SetProperty(ref mobile, value, true);
+			set => SetProperty(ref mobile, value == "" ? null : value, true);
 		}
 
 		[EmailAddress(ErrorMessage = "Debe ser una dirección de email válida")]
@@ -103,7 +104,7 @@ namespace Velvelio.App.ViewModels.Forms
 		public string Email
 		{
 			get => email;
-			set => SetProperty(ref email, value, true);
+			set => SetProperty(ref email, value == "" ? null : value, true);
 		}
 
 		public override string ModelSingular => "Cliente";
@@ -132,8 +133,8 @@ namespace Velvelio.App.ViewModels.Forms
 		}
 
 		/// <summary>
-		/// Null stored values load as empty strings so the bound text fields and later TrimToNull
-		/// calls never see null.
+		/// Null stored values load as empty strings so the bound text fields never see null;
+		/// the phone and email setters keep them as null.
 		/// </summary>
 		protected override void Load(Client model)
 		{
@@ -161,9 +162,9 @@ namespace Velvelio.App.ViewModels.Forms
 		private string zipCode = string.Empty;
 		private string city = string.Empty;
 		private string state = string.Empty;
-		private string phone = string.Empty;
-		private string fax = string.Empty;
-		private string mobile = string.Empty;
-		private string email = string.Empty;
+		private string phone;
+		private string fax;
+		private string mobile;
+		private string email;
 	}
 }

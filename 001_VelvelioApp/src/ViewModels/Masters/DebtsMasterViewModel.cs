@@ -160,24 +160,26 @@ namespace Velvelio.App.ViewModels.Masters
             if( search != null )
             {
                 // Reference is matched by prefix only, while names and notes match anywhere in the
-                // text.
+                // text. Grouped, so the other filters apply to every alternative of the search.
                 query
                     .LeftJoin( "Clients", "Clients.Id", "Debts.ClientId", "=" )
-                    .WhereLike( "Reference", search + '%', false, null )
-                    .OrWhereLike( "ClientName", "%" + search + "%", false, null )
-                    .OrWhereLike( "Clients.Name", "%" + search + "%", false, null )
-                    .OrWhereLike( "Transactions.Notes", "%" + search + "%", false, null );
+                    .Where( q =>
+                    {
+                        q.WhereLike( "Reference", search + '%', false, null )
+                         .OrWhereLike( "ClientName", "%" + search + "%", false, null )
+                         .OrWhereLike( "Clients.Name", "%" + search + "%", false, null )
+                         .OrWhereLike( "Transactions.Notes", "%" + search + "%", false, null );
 
-                // A numeric search also matches the current balance, the initial amount, or their
-                // sum; this adds an inner join to Accounts.
-                if( decimal.TryParse( search, out var amount ) )
-                {
-                    query
-                        .Join( "Accounts", "Accounts.Id", "Debts.AccountId", "=", "inner join" )
-                        .OrWhere( "Accounts.BalanceAmount", amount )
-                        .OrWhere( "Debts.InitialAmount", amount )
-                        .OrWhereRaw( "Accounts.BalanceAmount + Debts.InitialAmount = ?", amount );
-                }
+                        // A numeric search also matches the current balance, the initial amount, or
+                        // their sum; Accounts is joined by the open/closed scope below.
+                        if( decimal.TryParse( search, out var amount ) )
+                        {
+                            q.OrWhere( "Accounts.BalanceAmount", amount )
+                             .OrWhere( "Debts.InitialAmount", amount )
+                             .OrWhereRaw( "Accounts.BalanceAmount + Debts.InitialAmount = ?", amount );
+                        }
+                        return q;
+                    } );
             }
 
             if( ClientFilter.SelectedItem != null )

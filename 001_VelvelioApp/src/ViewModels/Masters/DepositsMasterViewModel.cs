@@ -207,25 +207,27 @@ namespace Velvelio.App.ViewModels.Masters
             var searchQuery = SearchBar.SearchQuery;
             if (searchQuery is not null)
             {
+                // Grouped, so the other filters apply to every alternative of the search.
                 query.LeftJoin("Clients", "Clients.Id", "Deposits.ClientId")
-                .WhereLike("Reference", searchQuery + "%")
-                .OrWhereLike("ClientName", "%" + searchQuery + "%")
-                .OrWhereLike("Clients.Name", "%" + searchQuery + "%")
-                .OrWhereLike("Transactions.Notes", "%" + searchQuery + "%");
-
-                // A numeric query also matches amounts. A deposit matches when its account balance
-                // equals the negated amount, when its initial amount equals it, or when the two
-                // sum to it. For example, with InitialAmount 100 and BalanceAmount -40, searching
-                // 60 matches the sum.
-                if (Decimal.TryParse(searchQuery, out var amount))
+                .Where(q =>
                 {
-                    // This is an inner join, so once the query parses as a number, deposits
-                    // without an account drop out of the results entirely.
-                    query.Join("Accounts", "Accounts.Id", "Deposits.AccountId", type: "inner join")
-                    .OrWhere("Accounts.BalanceAmount", -amount)
-                    .OrWhere("Deposits.InitialAmount", amount)
-                    .OrWhereRaw("Accounts.BalanceAmount + Deposits.InitialAmount = ?", amount);
-                }
+                    q.WhereLike("Reference", searchQuery + "%")
+                    .OrWhereLike("ClientName", "%" + searchQuery + "%")
+                    .OrWhereLike("Clients.Name", "%" + searchQuery + "%")
+                    .OrWhereLike("Transactions.Notes", "%" + searchQuery + "%");
+
+                    // A numeric query also matches amounts. A deposit matches when its account balance
+                    // equals the negated amount, when its initial amount equals it, or when the two
+                    // sum to it. For example, with InitialAmount 100 and BalanceAmount -40, searching
+                    // 60 matches the sum. Accounts is joined by the open/closed scope below.
+                    if (Decimal.TryParse(searchQuery, out var amount))
+                    {
+                        q.OrWhere("Accounts.BalanceAmount", -amount)
+                        .OrWhere("Deposits.InitialAmount", amount)
+                        .OrWhereRaw("Accounts.BalanceAmount + Deposits.InitialAmount = ?", amount);
+                    }
+                    return q;
+                });
             }
 
 

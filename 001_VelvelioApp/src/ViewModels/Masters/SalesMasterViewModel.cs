@@ -181,28 +181,31 @@ public class SalesMasterViewModel : BaseMasterViewModel<Sale>, IRecipient<Entity
             // Reference matches by prefix only, while names and notes match anywhere in the text.
             if (SearchBar.SearchQuery is string searchQuery)
             {
-                query
-                    .LeftJoin("Clients", "Clients.Id", "Sales.ClientId", "=")
-                    .WhereLike("Reference", $"{searchQuery}%")
-                    .OrWhereLike("ClientName", $"%{searchQuery}%")
-                    .OrWhereLike("Clients.Name", $"%{searchQuery}%")
-                    .OrWhereLike("Transactions.Notes", $"%{searchQuery}%")
-                    ;
-
                 // A numeric query also matches by amount; the absolute value lets a search for 50
                 // find a transaction stored as -50.
-                if (decimal.TryParse(searchQuery, out decimal amount))
-                {
-                    // These are inner joins, so once the query parses as a number a sale needs at
-                    // least one payment and one line to be listed.
+                var isAmount = decimal.TryParse(searchQuery, out decimal amount);
+                // These are inner joins, so once the query parses as a number a sale needs at
+                // least one payment and one line to be listed.
+                if (isAmount)
                     query
-                        .OrWhereRaw("ABS(Transactions.Amount) = ?", amount)
                         .Join("SalePayments", "SalePayments.SaleId", "Sales.Id")
-                        .Join("SaleLines", "SaleLines.SaleId", "Sales.Id")
-                        .OrWhere("SalePayments.Amount", amount)
-                        .OrWhere("SaleLines.Price", amount);
-                    ;
-                }
+                        .Join("SaleLines", "SaleLines.SaleId", "Sales.Id");
+
+                // Grouped, so the other filters apply to every alternative of the search.
+                query
+                    .LeftJoin("Clients", "Clients.Id", "Sales.ClientId", "=")
+                    .Where(q =>
+                    {
+                        q.WhereLike("Reference", $"{searchQuery}%")
+                            .OrWhereLike("ClientName", $"%{searchQuery}%")
+                            .OrWhereLike("Clients.Name", $"%{searchQuery}%")
+                            .OrWhereLike("Transactions.Notes", $"%{searchQuery}%");
+                        if (isAmount)
+                            q.OrWhereRaw("ABS(Transactions.Amount) = ?", amount)
+                                .OrWhere("SalePayments.Amount", amount)
+                                .OrWhere("SaleLines.Price", amount);
+                        return q;
+                    });
             }
 
             if (CompetenceFilter.SelectedItem is not null)
@@ -214,6 +217,9 @@ public class SalesMasterViewModel : BaseMasterViewModel<Sale>, IRecipient<Entity
             // Value is null for the "no client" entry, so this filters on a null ClientId.
             if (ClientFilter.SelectedItem is not null)
                 query.Where("Sales.ClientId", ClientFilter.SelectedItem.Value?.Id);
+
+            if (CashRegisterFilter.SelectedItem is not null)
+                query.Where("Sales.CashRegisterId", CashRegisterFilter.SelectedItem.Value.Model.Id);
             
             WorkstationFilter.AddScope(query);
             UserFilter.AddScope(query);

@@ -17,7 +17,7 @@ namespace Velvelio.App.ViewModels.NewSale {
         {
             0 => "",
             > 0 => $"Faltan {MissingAmount:C}. ¿Agregarlos en efectivo?",
-            _ => $"Sobran {MissingAmount:C}"
+            _ => $"Sobran {-MissingAmount:C}"
         };
 
         public string ButtonText => MissingAmount switch

@@ -193,6 +193,15 @@ namespace Velvelio.App.ViewModels.NewSale
         {
             Validate();
             PaymentsTotalChanged?.Invoke(this, EventArgs.Empty);
+            UpdateMissingAmount();
+        }
+
+        /// <summary>
+        /// The banner offers the cash payment what the payments lack; it stays empty for refunds.
+        /// </summary>
+        private void UpdateMissingAmount()
+        {
+            MissingAmountBanner.MissingAmount = MoneyTable == paymentsTable ? LinesTable.Total - paymentsTable.Total : 0m;
         }
 
         private void LinesTable_TotalChanged(object sender, EventArgs value)
@@ -213,6 +222,7 @@ namespace Velvelio.App.ViewModels.NewSale
             // swap.
             Validate();
             ProductsTotalChanged?.Invoke(this, EventArgs.Empty);
+            UpdateMissingAmount();
         }
 
         private void OnClientChanged()
