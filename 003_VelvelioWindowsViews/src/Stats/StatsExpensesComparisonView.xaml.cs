@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Drawing;
 using System.Windows;
 using System.Windows.Controls;
@@ -18,7 +19,7 @@ namespace Velvelio.Windows.Views.Stats
         private BarCollider? selectedBar;
         private readonly BarPlot highlightBar;
 
-        public StatsExpensesPerPeriodViewModel? ViewModel => DataContext as StatsExpensesPerPeriodViewModel;
+        public StatsExpensesComparisonViewModel? ViewModel => DataContext as StatsExpensesComparisonViewModel;
 
         private BarPlot[] barPlots = [];
         private List<BarCollider> barColliders = [];
@@ -52,50 +53,22 @@ namespace Velvelio.Windows.Views.Stats
 
         private void StatsView_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
-            if (e.NewValue is StatsExpensesPerPeriodViewModel viewModel)
+            if (e.NewValue is StatsExpensesComparisonViewModel viewModel)
             {
-                // Subscribe to each interval so a change to its Points triggers a redraw.
-                foreach (var point in viewModel.IntervalList)
-                {
-                    point.PropertyChanged += Interval_PropertyChanged;
-                }
-
-                viewModel.IntervalList.CollectionChanged += IntervalList_CollectionChanged;
-                UpdateGraph();
+                viewModel.PropertyChanged += ViewModel_PropertyChanged;
+                ViewModel_PropertyChanged(viewModel, new(nameof(StatsExpensesComparisonViewModel.AccountList)));
             }
         }
 
-        private void IntervalList_CollectionChanged(object? sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
+        private void ViewModel_PropertyChanged(object? sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
-            // Only Add and Remove adjust subscriptions; Reset or Replace still redraw but leave
-            // handlers as they were.
-            if(e.Action == System.Collections.Specialized.NotifyCollectionChangedAction.Add)
+            // Each refresh brings new account series; hiding one of them redraws too.
+            if (e.PropertyName == nameof(StatsExpensesComparisonViewModel.AccountList))
             {
-                if (e.NewItems != null)
+                foreach (var account in ViewModel!.AccountList)
                 {
-                    foreach(var point in e.NewItems)
-                    {
-                        ((StatsExpensesPerPeriodViewModel.IntervalViewModel)point).PropertyChanged += Interval_PropertyChanged;
-                    }
+                    account.PropertyChanged += (_, _) => UpdateGraph();
                 }
-            }
-            else if(e.Action == System.Collections.Specialized.NotifyCollectionChangedAction.Remove)
-            {
-                if (e.OldItems != null)
-                {
-                    foreach (var point in e.OldItems)
-                    {
-                        ((StatsExpensesPerPeriodViewModel.IntervalViewModel)point).PropertyChanged -= Interval_PropertyChanged;
-                    }
-                }
-            }
-            UpdateGraph();
-        }
-
-        private void Interval_PropertyChanged(object? sender, System.ComponentModel.PropertyChangedEventArgs e)
-        {
-            if (e.PropertyName == nameof(StatsExpensesPerPeriodViewModel.IntervalViewModel.Points))
-            {
                 UpdateGraph();
             }
         }
@@ -113,16 +86,15 @@ namespace Velvelio.Windows.Views.Stats
             barPlots = [];
             barColliders = [];
 
-            if (ViewModel is null) return;
+            if (ViewModel?.SelectedPeriod is null) return;
 
-            if (!ViewModel.HasDataToShow)
+            var dataToShow = ViewModel.AccountList.Where(a => a.IsVisible).ToList();
+            if (dataToShow.Count == 0)
             {
                 return;
             }
 
-            var dataToShow = ViewModel.IntervalList;
-
-            var labelsX = ViewModel.GetAxisLabels();
+            var labelsX = ViewModel.SelectedPeriod.GetAxisLabels([ViewModel.SelectedPeriod.GetInterval(ViewModel.CycleIndex)]);
             // Every series gets one slot per axis label; an interval with fewer points leaves
             // trailing zeros.
             var intervalsCount = labelsX.Length;
@@ -135,7 +107,7 @@ namespace Velvelio.Windows.Views.Stats
 
             for (int i = 0; i < dataToShow.Count; i++)
             {
-                labels[i] = dataToShow[i].Label;
+                labels[i] = dataToShow[i].Account.Name;
 
                 ysGroup[i] = new double[intervalsCount];
                 colorsGroup[i] = new double[intervalsCount];
@@ -152,8 +124,6 @@ namespace Velvelio.Windows.Views.Stats
             for (int i = 0; i < barPlots.Length; i++)
             {
                 barPlots[i].BorderLineWidth = 0;
-                // Series index i matches IntervalList index i, which the mouse handler relies on
-                // to pick the interval.
                 barPlots[i].Color = ColorTranslator.FromHtml(dataToShow[i].Color);
             }
 
@@ -194,17 +164,10 @@ namespace Velvelio.Windows.Views.Stats
                     highlightBar.Values[0] = plot.Values[i];
                     highlightBar.ValueBase = plot.ValueBase;
                     highlightBar.ValueOffsets[0] = plot.ValueOffsets[i];
-
-                    // Colliders exist only after UpdateGraph passed its null check, so a non-null
-                    // bar implies a view model.
-                    var vm = ViewModel!;
-                    vm.SetSelectedPoint(vm.IntervalList[bar.SeriesIndex], bar.BarIndex);
                 }
                 else
                 {
                     highlightBar.IsVisible = false;
-                    // Assumes a view model is set whenever the mouse moves over the plot.
-                    ViewModel!.SetSelectedPoint(null, -1);
                 }
 
                 myPlot.Refresh();

@@ -32,9 +32,11 @@ namespace Velvelio.App.ViewModels.Entities
         public decimal EndingCashAmount => Model.EndingCashAmount;
         public decimal DeltaCashAmount => Model.EndingCashAmount - Model.StartingCashAmount;
         /// <summary>
-        /// A closure without a difference transaction counts as zero difference.
+        /// A closure without a difference transaction counts as zero difference. Signed as its
+        /// movement on the register's cash account: a shortage is negative.
         /// </summary>
-        public decimal DifferenceCashAmount => Model.DifferenceTransaction?.Amount ?? 0m;
+        public decimal DifferenceCashAmount => Model.DifferenceTransaction?.Movements
+            .FirstOrDefault(m => m.AccountId == Model.CashRegister.CashAccountId)?.Amount ?? 0m;
         public decimal NextOpeningCashAmount => Model.NextOpeningCashAmount;
         /// <summary>
         /// This is the cash taken out of the register. For example, 5000 at closing with 1000 left

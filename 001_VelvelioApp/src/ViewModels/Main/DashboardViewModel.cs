@@ -66,6 +66,10 @@ namespace Velvelio.App.ViewModels.Main
         {
             get;
         }
+        public IRelayCommand OpenExpensesComparisonCommand
+        {
+            get;
+        }
         public IRelayCommand OpenBusinessStatusCommand
         {
             get;
@@ -94,6 +98,7 @@ namespace Velvelio.App.ViewModels.Main
             OpenLicenceRequestWindowCommand = new RelayCommand(OpenLicenceRequestWindow);
             OpenAccountBalanceCommand = new RelayCommand(OpenAccountBalance);
             OpenExpensesPerPeriodCommand = new RelayCommand(OpenExpensesPerPeriod);
+            OpenExpensesComparisonCommand = new RelayCommand(OpenExpensesComparison);
             OpenBusinessStatusCommand = new RelayCommand(
                 execute: OpenBusinessStatus,
                 canExecute: () => Auth.Can(GeneralPolicy.ViewBusinessStatus));
@@ -163,6 +168,11 @@ namespace Velvelio.App.ViewModels.Main
         private void OpenExpensesPerPeriod()
         {
             navigationService.Navigate<StatsExpensesPerPeriodViewModel>();
+        }
+
+        private void OpenExpensesComparison()
+        {
+            navigationService.Navigate<StatsExpensesComparisonViewModel>();
         }
 
         private void OpenBusinessStatus()

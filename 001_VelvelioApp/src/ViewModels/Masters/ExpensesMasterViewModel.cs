@@ -77,12 +77,14 @@ namespace Velvelio.App.ViewModels.Masters
             query.WhereNotIn("AccountId",
                 Account.GetHiddenAccounts(AccountPermissionLevel.Default).Select(a => a.Id));
 
-            // The balance is computed inside the Account relation from the current date range. Any
-            // change to the range therefore needs a full refresh to update the totals.
+            // The balance is computed inside the Account relation from the current date range, or
+            // from the beginning without one. Any change to the range therefore needs a full
+            // refresh to update the totals.
+            var hasRange = this.DateRangeFilter.HasFilter;
             query.WithRelation("Account", q =>
             {
                 ((ModelQuery<IModel>)q).Select("Accounts.*");
-                Account.BalanceBetweenDatesScope(q, this.DateRangeFilter.FromDate, this.DateRangeFilter.ToDate);
+                Account.BalanceBetweenDatesScope(q, hasRange ? this.DateRangeFilter.FromDate : null, hasRange ? this.DateRangeFilter.ToDate : null);
             });
         }
 

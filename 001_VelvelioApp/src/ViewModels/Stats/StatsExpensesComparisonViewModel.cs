@@ -11,6 +11,7 @@ using Velvelio.Database.Eloquent;
 using Velvelio.Database;
 using Velvelio.App.Models;
 using SqlKata;
+using SqlKata.Execution;
 
 namespace Velvelio.App.ViewModels.Stats;
 
@@ -91,8 +92,42 @@ public class StatsExpensesComparisonViewModel : ObservableObject, INavigationPag
         SelectedPeriod = PeriodsList.First();
     }
 
+    /// <summary>
+    /// One series per expense account the user may see in full, over the interval of the selected
+    /// period at the current cycle.
+    /// </summary>
     private void RefreshAll()
     {
+        var interval = SelectedPeriod.GetInterval(CycleIndex);
+
+        AccountList = Model<Account>
+            .Where("Type", AccountType.ExpensesAccount)
+            .Get()
+            .Where(a => Services.Auth.User().GetPermissionLevel(a.Id) == Services.AccountPermissionLevel.Default)
+            .Select((account, index) => new AccountItem(index, account, GetPoints(account, interval)))
+            .ToList();
+        OnPropertyChanged(nameof(AccountList));
+    }
+
+    /// <summary>
+    /// The account's movements summed per position of the interval, zero where there are none.
+    /// </summary>
+    private IReadOnlyList<Point> GetPoints(Account account, Interval interval)
+    {
+        var query = DB.Connection()
+            .Query("Movements")
+            .Join("Transactions", "Transactions.Id", "Movements.TransactionId")
+            .Where("Movements.AccountId", account.Id)
+            .Where("Transactions.TransactionDate", ">=", interval.StartDate)
+            .Where("Transactions.TransactionDate", "<", interval.EndDate)
+            .SelectRaw("SUM(Movements.Amount) AS Amount")
+            .SelectRaw("COUNT(Movements.Amount) AS Count");
+        SelectedPeriod.AddFilter(query);
+        var points = query.Get<Point>().ToDictionary(p => p.Position);
+
+        return Enumerable.Range(0, interval.NumberOfPoints)
+            .Select(i => points.GetValueOrDefault(i) ?? new Point { Position = i })
+            .ToList();
     }
 
     /// <summary>

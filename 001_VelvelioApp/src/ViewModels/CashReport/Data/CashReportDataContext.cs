@@ -128,9 +128,10 @@ namespace Velvelio.App.ViewModels.CashReport.Data
                 var period = Periods.FirstOrDefault(p => p.CashRegister.Id == sale.CashRegisterId);
                 if (period != null)
                 {
-                    // A null StartingDate makes this comparison false, so nothing is ever flagged
-                    // against an open-ended first period.
-                    if (cancelsTransaction.TransactionDate < period.StartingDate)
+                    // The period starts after StartingDate, so a transaction dated at it belongs to
+                    // the previous one. A null StartingDate makes this comparison false, so nothing
+                    // is ever flagged against an open-ended first period.
+                    if (cancelsTransaction.TransactionDate <= period.StartingDate)
                         return true;
                 }
             }
@@ -146,7 +147,7 @@ namespace Velvelio.App.ViewModels.CashReport.Data
                 var period = Periods.FirstOrDefault(p => p.CashRegister.CashAccountId == movement.AccountId);
                 if (period != null)
                 {
-                    if (cancelsTransaction.TransactionDate < period.StartingDate)
+                    if (cancelsTransaction.TransactionDate <= period.StartingDate)
                         return true;
                 }
             }
