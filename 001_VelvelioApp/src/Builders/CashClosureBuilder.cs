@@ -248,6 +248,10 @@ public class CashClosureBuilder : Builder<CashClosure>
             }
         }
 
+        // A period without movements has no rows to link, and an empty insert is not valid SQL.
+        if (includedMovementsId.Count == 0)
+            return;
+
         DB.Connection().Query("CashClosureMovement")
             .Insert(new[] { "CashClosureId", "MovementId" },
                 includedMovementsId.Select(id => new object[] { cashClosure.Id, id }));

@@ -159,5 +159,21 @@ namespace Velvelio.Tests.Reports
             Assert.StartsWith("La caja ya fue cerrada", e.GetUserFriendlyMessage());
             Assert.Single(CashClosure.All());
         }
+
+        [Theory]
+        [MemberData(nameof(TestDatabases.Engines), MemberType = typeof(TestDatabases))]
+        public void ARegisterWithoutMovementsCloses(string engine)
+        {
+            using var app = new TestApp();
+            var main = app.StartMain(engine);
+            var details = main.Navigate<CashRegisterDetailsViewModel>();
+            details.ShowCashClosureTabCommand.Execute(null);
+            var tab = (CashCloseTabViewModel)details.CurrentTab;
+            tab.StepsList.NextStepCommand.Execute(null);
+            tab.StepsList.NextStepCommand.Execute(null);
+
+            Assert.IsType<CashCloseSuccessTabViewModel>(details.CurrentTab);
+            Assert.Equal(0m, Assert.Single(CashClosure.All()).EndingCashAmount);
+        }
     }
 }

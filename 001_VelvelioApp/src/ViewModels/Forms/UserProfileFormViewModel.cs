@@ -28,7 +28,7 @@ namespace Velvelio.App.ViewModels.Forms
             base.Initialize();
         }
 
-        public string Title => "Mi Perfil";
+        public override string Title => "Mi Perfil";
         public System.Drawing.Color Color => userViewModel.Color;
         public string Initials => userViewModel.Initials;
         public DateTime CreatedAt => userViewModel.CreatedAt;
