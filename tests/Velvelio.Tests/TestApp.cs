@@ -28,6 +28,8 @@ namespace Velvelio.Tests
         {
             // Ioc.Default can be configured once per process; each TestApp swaps what it forwards to.
             Ioc.Default.ConfigureServices(provider);
+            // As App's exception handling: without a token nothing is reported off this machine.
+            RollbarService.ConfigureRollbar();
         }
 
         public string Folder { get; } = Path.Combine(Path.GetTempPath(), $"velvelio-app-{Guid.NewGuid():N}");
