@@ -25,7 +25,8 @@ namespace Velvelio.Tests.Sales
             var admin = Auth.User();
             var other = app.LogIn(UserRole.Cashier);
             var builder = new SaleBuilder { CashRegister = CashRegister.CreateNewModel("Caja 2", 0), Reference = "ZZ999ZZ", ClientName = "Pedro Ruiz" };
-            builder.AddSaleLine(SaleLineInfo.ForProduct(shop.Product, 200));
+            builder.AddSaleLine(SaleLineInfo.ForProduct(shop.Product, 150));
+            builder.AddSaleLine(SaleLineInfo.ForProduct(shop.Product, 50));
             builder.AddPayment(SalePaymentInfo.ForCash(200));
             builder.Create();
             Auth.ForceLoginAs(admin);

@@ -184,12 +184,6 @@ public class SalesMasterViewModel : BaseMasterViewModel<Sale>, IRecipient<Entity
                 // A numeric query also matches by amount; the absolute value lets a search for 50
                 // find a transaction stored as -50.
                 var isAmount = decimal.TryParse(searchQuery, out decimal amount);
-                // These are inner joins, so once the query parses as a number a sale needs at
-                // least one payment and one line to be listed.
-                if (isAmount)
-                    query
-                        .Join("SalePayments", "SalePayments.SaleId", "Sales.Id")
-                        .Join("SaleLines", "SaleLines.SaleId", "Sales.Id");
 
                 // Grouped, so the other filters apply to every alternative of the search.
                 query
@@ -200,10 +194,11 @@ public class SalesMasterViewModel : BaseMasterViewModel<Sale>, IRecipient<Entity
                             .OrWhereLike("ClientName", $"%{searchQuery}%")
                             .OrWhereLike("Clients.Name", $"%{searchQuery}%")
                             .OrWhereLike("Transactions.Notes", $"%{searchQuery}%");
+                        // A sale is listed once however many of its payments or lines match.
                         if (isAmount)
                             q.OrWhereRaw("ABS(Transactions.Amount) = ?", amount)
-                                .OrWhere("SalePayments.Amount", amount)
-                                .OrWhere("SaleLines.Price", amount);
+                                .OrWhereExists(p => p.From("SalePayments").WhereColumns("SalePayments.SaleId", "=", "Sales.Id").Where("SalePayments.Amount", amount))
+                                .OrWhereExists(l => l.From("SaleLines").WhereColumns("SaleLines.SaleId", "=", "Sales.Id").Where("SaleLines.Price", amount));
                         return q;
                     });
             }
