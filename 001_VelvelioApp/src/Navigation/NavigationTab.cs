@@ -22,8 +22,16 @@ namespace Velvelio.App.Navigation
 
         public int Count => pages.Count;
 
+        /// <summary>
+        /// A page pushed over another listens to messages until it is popped, like a tab's first
+        /// page, which MainViewModel turns on when the tab is added; a popped page stops.
+        /// </summary>
         public void PushPage(INavigationPage page, object? argument)
         {
+            if (pages.Count > 0 && page is ObservableRecipient recipient)
+            {
+                recipient.IsActive = true;
+            }
             pages.Push(new HistoryItem(page, argument));
             OnPagesChanged();
         }
@@ -35,7 +43,10 @@ namespace Velvelio.App.Navigation
                 return;
             }
 
-            pages.Pop();
+            if (pages.Pop().Page is ObservableRecipient recipient)
+            {
+                recipient.IsActive = false;
+            }
             OnPagesChanged();
 
             if (pages.Count == 0)

@@ -25,9 +25,12 @@ namespace Velvelio.Tests.Startup
             main.OpenNewTabCommand.Execute(null);
             Assert.Equal(2, main.Tabs.Count);
             main.Navbar.SelectedNavbarItem = main.Navbar.NavbarItemsList.Single(i => i.IsForPage(typeof(ClientsMasterViewModel)));
-            Assert.IsType<ClientsMasterViewModel>(main.SelectedTab.Page);
+            var clients = Assert.IsType<ClientsMasterViewModel>(main.SelectedTab.Page);
             Assert.Equal(2, main.SelectedTab.Count);
+            // A page pushed on a tab listens to messages until it is popped.
+            Assert.True(clients.IsActive);
             main.GoPreviousPageCommand.Execute(null);
+            Assert.False(clients.IsActive);
             Assert.IsType<DashboardViewModel>(main.SelectedTab.Page);
             Assert.False(main.GoPreviousPageCommand.CanExecute(null));
 
