@@ -90,6 +90,22 @@ namespace Velvelio.Tests.Reports
             Assert.Equal(12, comparison.AccountList[0].Points.Count);
         }
 
+        [Theory]
+        [MemberData(nameof(TestDatabases.Engines), MemberType = typeof(TestDatabases))]
+        public void ExpensesPerPeriodPlacesAnExpenseAtMidnightInTheIntervalItStarts(string engine)
+        {
+            using var app = new TestApp();
+            var main = app.StartMain(engine);
+            var rent = Expense.CreateNewModel("Alquiler", "", "");
+            var firstOfMonth = DateTime.Today.AddDays(1 - DateTime.Today.Day);
+            ReportData.Move(CashRegister.GetCurrent().CashAccount, rent.Account, 45, TransactionType.ExpensePayment, firstOfMonth);
+
+            var month = Assert.Single(main.Navigate<StatsExpensesPerPeriodViewModel>().IntervalList);
+            Assert.Equal(45m, month.Points[0].Amount);
+            month.PreviousCycleCommand.Execute(null);
+            Assert.Equal(0m, month.Points.Sum(p => p.Amount));
+        }
+
         [Fact]
         public void LoggerWritesAtOrAboveTheMinimumLevelIntoTheLogsFolder()
         {

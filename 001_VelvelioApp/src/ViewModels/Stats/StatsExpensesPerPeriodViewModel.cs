@@ -325,8 +325,8 @@ public class StatsExpensesPerPeriodViewModel : ObservableObject, INavigationPage
 
                     )
                     .Join(nameof(Transaction) + "s", nameof(Transaction) + "s.Id", $"{nameof(Movement)}s.{nameof(Transaction)}Id")
-                    .Where($"{nameof(Transaction)}s.TransactionDate", ">", CurrentInterval.StartDate)
-                    .Where($"{nameof(Transaction)}s.TransactionDate", "<=", CurrentInterval.EndDate)
+                    .Where($"{nameof(Transaction)}s.TransactionDate", ">=", CurrentInterval.StartDate)
+                    .Where($"{nameof(Transaction)}s.TransactionDate", "<", CurrentInterval.EndDate)
                     .SelectRaw("SUM(Movements.Amount) AS Amount")
                     .SelectRaw("COUNT(Movements.Amount) AS Count")
                     ;
