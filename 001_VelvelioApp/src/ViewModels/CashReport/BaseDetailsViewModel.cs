@@ -115,6 +115,8 @@ namespace Velvelio.App.ViewModels.CashReport
 				if (SetProperty(ref currentFilter, value)) {
 					oldValue?.OnFilterDeselected();
 					value.OnFilterSelected();
+					OnPropertyChanged(nameof(IsShowingPaymentsFilter));
+					OnPropertyChanged(nameof(IsShowingProductsFilter));
 				}
 			}
 		}
