@@ -1,7 +1,9 @@
+using System.Reflection;
 using CommunityToolkit.Mvvm.Messaging;
 using Velvelio.App.Messages;
 using Velvelio.App.Models;
 using Velvelio.App.Services;
+using Velvelio.App.Services.Licence;
 using Velvelio.App.ViewModels.Startup;
 using Velvelio.Licencing;
 using Xunit;
@@ -93,6 +95,24 @@ namespace Velvelio.Tests.Startup
             Assert.Equal("ask", app.Dialogs.Shown.Last().Kind);
             Assert.Null(connectionService.ConnectionInfo);
             Assert.Null(new SettingsService(app.SettingsPath).Load());
+        }
+
+        [Theory]
+        [MemberData(nameof(TestDatabases.Engines), MemberType = typeof(TestDatabases))]
+        public async Task DisconnectingFromTheLoginPageAfterLogoutShowsTheConnectionForm(string engine)
+        {
+            using var app = new TestApp();
+            // The stand-in refuses every file, so the start is given a valid licence by hand.
+            typeof(LicenceService).GetField("licence", BindingFlags.NonPublic | BindingFlags.Instance)
+                .SetValue(app.Get<LicenceService>(), new VelvelioLicence { Status = VelvelioLicenceStatus.Ok });
+            app.StartMain(engine).LogoutCommand.Execute(null);
+            await Assert.IsType<DbConnectionStatusViewModel>(app.Startup.CurrentPage).ConnectToServerCommand.ExecuteAsync(null);
+
+            Assert.IsType<LoginViewModel>(app.Startup.CurrentPage).DisconnectFromDatabaseCommand.Execute(null);
+            Assert.IsType<DbConnectionFormViewModel>(app.Startup.CurrentPage);
+
+            // Connected again so that the test database is removed on dispose.
+            app.Get<ConnectionService>().ConnectionInfo = app.ConnectionInfo;
         }
 
         [Theory]

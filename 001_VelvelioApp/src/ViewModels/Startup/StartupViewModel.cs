@@ -84,7 +84,7 @@ public class StartupViewModel : ObservableRecipient, INavigationService,
         }
 
         // Having saved connection info is not enough; this flag is set only when the status or
-        // login page closes with true.
+        // login page closes with true, and cleared when the connection info changes.
         if (isConnectedToDatabase == false)
         {
             if (connectionService.ConnectionInfo == null)
@@ -166,6 +166,8 @@ public class StartupViewModel : ObservableRecipient, INavigationService,
 
     public void Receive(ConnectionInfoChangedMessage message)
     {
+        // A changed (or reset) connection has not been checked yet.
+        isConnectedToDatabase = false;
         Start();
     }
 
