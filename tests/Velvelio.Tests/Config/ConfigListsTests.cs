@@ -1,6 +1,7 @@
 using Velvelio.App.Models;
 using Velvelio.App.Services;
 using Velvelio.App.ViewModels.Config;
+using Velvelio.App.ViewModels.Forms;
 using Xunit;
 
 namespace Velvelio.Tests.Config
@@ -58,6 +59,28 @@ namespace Velvelio.Tests.Config
             var first = Names(competences).Single();
             competences.CurrentPage = 2;
             Assert.Equal(new[] { "Automotor", "Motovehículos" }, new[] { first, Names(competences).Single() }.Order());
+        }
+
+        [Theory]
+        [MemberData(nameof(TestDatabases.Engines), MemberType = typeof(TestDatabases))]
+        public void AListShowsWhatWasJustCreatedOrEditedFromIt(string engine)
+        {
+            using var app = new TestApp();
+            app.StartMain(engine);
+            var competences = (ConfigCompetencesViewModel)app.OpenConfig<ConfigCompetencesViewModel>();
+
+            competences.CreateModelCommand.Execute(null);
+            var form = (CompetenceFormViewModel)app.Main.SelectedTab.Page;
+            form.Name = "Automotor";
+            form.SaveCommand.Execute(null);
+            Assert.Equal(new[] { "Automotor" }, Names(competences));
+
+            competences.EditCommand.Execute(competences.ModelsList.Single());
+            form = (CompetenceFormViewModel)app.Main.SelectedTab.Page;
+            form.Name = "Motos";
+            form.SaveCommand.Execute(null);
+            Assert.IsType<ConfigIndexViewModel>(app.Main.SelectedTab.Page);
+            Assert.Equal(new[] { "Motos" }, Names(competences));
         }
 
         private static string[] Names(object page)

@@ -136,6 +136,16 @@ namespace Velvelio.App.ViewModels.Config
             {
                 return default!;
             }
+            // As on the main window's tabs, the page shown listens to messages and the one it
+            // replaces stops.
+            if (this.CurrentPage is ObservableRecipient previous)
+            {
+                previous.IsActive = false;
+            }
+            if (viewModel is ObservableRecipient recipient)
+            {
+                recipient.IsActive = true;
+            }
             this.CurrentPage = viewModel;
             return viewModel;
         }
