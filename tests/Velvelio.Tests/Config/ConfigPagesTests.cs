@@ -4,6 +4,8 @@ using Velvelio.App.Messages;
 using Velvelio.App.Models;
 using Velvelio.App.Services;
 using Velvelio.App.ViewModels.Config;
+using Velvelio.App.ViewModels.Entities;
+using Velvelio.App.ViewModels.Forms;
 using Velvelio.App.ViewModels.Startup;
 using Xunit;
 
@@ -53,6 +55,22 @@ namespace Velvelio.Tests.Config
             SharedValue.ClearCache();
             Assert.Equal("Gestoría Norte", SharedValue.GetBusinessName());
             Assert.Equal("Gestoría Norte", app.Main.BusinessName);
+        }
+
+        [Theory]
+        [MemberData(nameof(TestDatabases.Engines), MemberType = typeof(TestDatabases))]
+        public void DemotingYourselfTakesTheAdminItemsOffTheOpenMenu(string engine)
+        {
+            using var app = new TestApp();
+            app.StartMain(engine);
+            new User { Name = "Otra administradora", Password = Auth.Hash("secreto123"), Role = UserRole.Admin }.Save();
+            var config = app.Main.Navigate<ConfigIndexViewModel>();
+            var changed = new List<string>();
+            config.PropertyChanged += (_, e) => changed.Add(e.PropertyName);
+
+            app.SaveForm<UserProfileFormViewModel, User>(null, f => f.Role = RoleViewModel.Find(UserRole.Supervisor));
+            Assert.Contains(nameof(config.NavbarItems), changed);
+            Assert.DoesNotContain(config.NavbarItems, i => i.IsForPage(typeof(ConfigBusinessViewModel)));
         }
 
         [Theory]

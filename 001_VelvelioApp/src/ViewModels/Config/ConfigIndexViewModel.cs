@@ -76,6 +76,10 @@ namespace Velvelio.App.ViewModels.Config
         /// </summary>
         public ConfigIndexViewModel()
         {
+            // Registers through the messenger's weak references, so a role change refreshes the
+            // menu without keeping this view model alive.
+            WeakReferenceMessenger.Default.RegisterAll(this);
+
             AddItem<ConfigInterfaceViewModel>();
             AddItem<ConfigBusinessViewModel>("General", (User user) => user.IsAdmin);
             AddItem<ConfigDatabaseViewModel>("General");
