@@ -76,6 +76,10 @@ namespace Velvelio.App.ViewModels.Config
         /// </summary>
         public ConfigIndexViewModel()
         {
+            // Registers through the messenger's weak references, so a role change refreshes the
+            // menu without keeping this view model alive.
+            WeakReferenceMessenger.Default.RegisterAll(this);
+
             AddItem<ConfigInterfaceViewModel>();
             AddItem<ConfigBusinessViewModel>("General", (User user) => user.IsAdmin);
             AddItem<ConfigDatabaseViewModel>("General");
@@ -135,6 +139,16 @@ namespace Velvelio.App.ViewModels.Config
             if (e.NavigationWasPrevented)
             {
                 return default!;
+            }
+            // As on the main window's tabs, the page shown listens to messages and the one it
+            // replaces stops.
+            if (this.CurrentPage is ObservableRecipient previous)
+            {
+                previous.IsActive = false;
+            }
+            if (viewModel is ObservableRecipient recipient)
+            {
+                recipient.IsActive = true;
             }
             this.CurrentPage = viewModel;
             return viewModel;
