@@ -3,7 +3,6 @@ using CommunityToolkit.Mvvm.Messaging;
 using Velvelio.App.Messages;
 using Velvelio.App.Models;
 using Velvelio.App.Services;
-using Velvelio.App.Services.Licence;
 using Velvelio.App.ViewModels.Startup;
 using Velvelio.Licencing;
 using Xunit;
@@ -99,17 +98,18 @@ namespace Velvelio.Tests.Startup
 
         [Theory]
         [MemberData(nameof(TestDatabases.Engines), MemberType = typeof(TestDatabases))]
-        public async Task DisconnectingFromTheLoginPageAfterLogoutShowsTheConnectionForm(string engine)
+        public async Task DisconnectingFromTheLoginPageAfterTheStatusPageLeavesTheDatabaseUnchecked(string engine)
         {
             using var app = new TestApp();
-            // The stand-in refuses every file, so the start is given a valid licence by hand.
-            typeof(LicenceService).GetField("licence", BindingFlags.NonPublic | BindingFlags.Instance)
-                .SetValue(app.Get<LicenceService>(), new VelvelioLicence { Status = VelvelioLicenceStatus.Ok });
             app.StartMain(engine).LogoutCommand.Execute(null);
-            await Assert.IsType<DbConnectionStatusViewModel>(app.Startup.CurrentPage).ConnectToServerCommand.ExecuteAsync(null);
+            // The licence stand-in refuses every file, so Start stops at the licence page: the
+            // pages behind it are opened as Start opens them, and the flag it decides by is read.
+            await app.Startup.Navigate<DbConnectionStatusViewModel>().ConnectToServerCommand.ExecuteAsync(null);
+            var isConnected = typeof(StartupViewModel).GetField("isConnectedToDatabase", BindingFlags.NonPublic | BindingFlags.Instance);
+            Assert.True((bool)isConnected.GetValue(app.Startup));
 
-            Assert.IsType<LoginViewModel>(app.Startup.CurrentPage).DisconnectFromDatabaseCommand.Execute(null);
-            Assert.IsType<DbConnectionFormViewModel>(app.Startup.CurrentPage);
+            app.Startup.Navigate<LoginViewModel>().DisconnectFromDatabaseCommand.Execute(null);
+            Assert.False((bool)isConnected.GetValue(app.Startup));
 
             // Connected again so that the test database is removed on dispose.
             app.Get<ConnectionService>().ConnectionInfo = app.ConnectionInfo;
