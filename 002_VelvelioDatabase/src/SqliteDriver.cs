@@ -16,6 +16,8 @@ namespace Velvelio.Database
             // Registers a global Dapper handler, so decimal mapping changes for every connection
             // in the process once a SQLite driver is created.
             SqlMapper.AddTypeHandler(typeof(decimal), new DecimalTypeHandler());
+            // Without this, Dapper's own decimal type map binds parameters and SetValue never runs.
+            SqlMapper.RemoveTypeMap(typeof(decimal));
         }
 
         // Sqlite gives back if it can, a BigInt datatype for decimal
@@ -65,9 +67,12 @@ namespace Velvelio.Database
                 return parsedValue;
             }
 
+            // Bound as a double: SQLite gets a decimal as text, which never equals a computed value
+            // such as ABS(Amount). The double type also suits MySQL, as this handler is global.
             public override void SetValue(System.Data.IDbDataParameter parameter, decimal value)
             {
-                parameter.Value = value;
+                parameter.DbType = System.Data.DbType.Double;
+                parameter.Value = (double)value;
             }
         }
     }

@@ -74,5 +74,34 @@ namespace Velvelio.Tests.Sales
                 return listed;
             }
         }
+
+        [Theory]
+        [MemberData(nameof(TestDatabases.Engines), MemberType = typeof(TestDatabases))]
+        public void AmountSearchesMatchComputedAmounts(string engine)
+        {
+            using var app = new TestApp();
+            var shop = new Shop(app, engine);
+            // Total 200, lines 150 and 50, payments 120 and 80: 200 matches only the sale's total,
+            // 120 only a movement of its transaction.
+            var builder = new SaleBuilder { CashRegister = shop.Register, Reference = "AB111CD" };
+            builder.AddSaleLine(SaleLineInfo.ForProduct(shop.Product, 150));
+            builder.AddSaleLine(SaleLineInfo.ForProduct(shop.Product, 50));
+            builder.AddPayment(SalePaymentInfo.ForCash(120));
+            builder.AddPayment(SalePaymentInfo.ForPaymentMethod(shop.Card, 80));
+            var sale = builder.Create();
+            // 50 of a 200 deposit used.
+            var deposit = shop.Deposit(200);
+            Hub.HubSteps.Post(DateTime.Now, shop.Register.CashAccount, deposit.Account, 50);
+
+            var sales = shop.Main.Navigate<SalesMasterViewModel>();
+            sales.SearchBar.SearchQuery = "200";
+            Assert.Equal(sale.Id, Assert.Single(sales.ModelsList).Model.Id);
+            var transactions = shop.Main.Navigate<TransactionsMasterViewModel>();
+            transactions.SearchBar.SearchQuery = "120";
+            Assert.Equal(sale.TransactionId, Assert.Single(transactions.ModelsList).Model.Id);
+            var deposits = shop.Main.Navigate<DepositsMasterViewModel>();
+            deposits.SearchBar.SearchQuery = "50";
+            Assert.Equal(deposit.Id, Assert.Single(deposits.ModelsList).Model.Id);
+        }
     }
 }
