@@ -52,6 +52,11 @@ namespace Velvelio.Tests.Hub
 
             var details = app.Main.Navigate<TransactionDetailsViewModel>(original);
             details.QuickEditCommand.Execute(null);
+            // Notes over 255 characters are refused and the form stays open.
+            details.EditForm.Notes = new string('x', 256);
+            details.EditForm.SaveCommand.Execute(null);
+            Assert.NotNull(details.EditForm);
+            Assert.Null(Transaction.Find(original.Id).Notes);
             details.EditForm.Notes = "  Devuelto por Ana ";
             details.EditForm.SaveCommand.Execute(null);
             Assert.Null(details.EditForm);

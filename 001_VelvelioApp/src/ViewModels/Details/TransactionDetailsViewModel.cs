@@ -399,6 +399,8 @@ namespace Velvelio.App.ViewModels.Details
 
             private void Save()
             {
+                if (HasErrors)
+                    return;
                 // Blank or whitespace-only notes are stored as null rather than as empty text.
                 transaction.Notes = StringUtils.TrimToNull(this.Notes);
                 transaction.Save();
