@@ -65,16 +65,17 @@ namespace Velvelio.Tests.Hub
             details.CloneTransactionCommand.Execute(null);
             var editor = Assert.IsType<HubTransactionEditViewModel>(app.Main.SelectedTab.Page);
             var simple = Assert.IsType<HubTransactionEditSimpleViewModel>(editor.CurrentMode);
-            Assert.Equal((banco.AccountId, caja.CashAccountId, 80m, "Reintegro"), (simple.FromAccount.Model.Id, simple.ToAccount.Model.Id, simple.Amount, simple.Notes));
+            Assert.Equal((banco.AccountId, caja.CashAccountId, 80m, "Devuelto por Ana"), (simple.FromAccount.Model.Id, simple.ToAccount.Model.Id, simple.Amount, simple.Notes));
             editor.SaveCommand.Execute(null);
             var clone = HubSteps.AssertMovements(TransactionType.Other, (banco.Account, -80), (caja.CashAccount, 80));
             Assert.NotEqual(original.Id, clone.Id);
 
             // More than two movements open the advanced editor; other types are not cloned.
-            var split = new TransactionBuilder().AddMovement(banco.Account, -90).AddMovement(caja.CashAccount, 60).AddMovement(Account.GetAdjustmentsAccount(), 30).Create();
+            var split = new TransactionBuilder { Notes = "Reparto" }.AddMovement(banco.Account, -90).AddMovement(caja.CashAccount, 60).AddMovement(Account.GetAdjustmentsAccount(), 30).Create();
             app.Main.Navigate<TransactionDetailsViewModel>(split).CloneTransactionCommand.Execute(null);
             var advanced = Assert.IsType<HubTransactionEditAdvancedViewModel>(((HubTransactionEditViewModel)app.Main.SelectedTab.Page).CurrentMode);
             Assert.Equal(new[] { -90m, 60m, 30m }, advanced.ModelsList.Select(m => m.Amount));
+            Assert.Equal("Reparto", advanced.Notes);
             var transfer = HubSteps.Post(DateTime.Now, caja.CashAccount, banco.Account, 10, type: TransactionType.CashTransfer);
             Assert.False(app.Main.Navigate<TransactionDetailsViewModel>(transfer).CloneTransactionCommand.CanExecute(null));
         }

@@ -86,8 +86,7 @@ namespace Velvelio.App.ViewModels.Hub
         public void InitializeFromTransaction(Transaction transaction)
         {
             ModelsList.Clear();
-            // Loads Notes from the transaction's Description, not from its Notes.
-            Notes = transaction.Description ?? string.Empty;
+            Notes = transaction.Notes ?? string.Empty;
 
             foreach(var m in transaction.Movements)
             {

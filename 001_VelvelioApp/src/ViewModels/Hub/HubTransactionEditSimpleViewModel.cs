@@ -261,7 +261,7 @@ namespace Velvelio.App.ViewModels.Hub
     /// <param name="transaction">Transacción con la que inicializar.</param>
     public void InitializeFromTransaction(Transaction transaction)
     {
-      Notes = transaction.Description ?? string.Empty;
+      Notes = transaction.Notes ?? string.Empty;
 
       var movements = transaction.Movements;
 
