@@ -73,6 +73,23 @@ namespace Velvelio.Tests.Hub
             Assert.Equal($"Sumatoria: {-220m:C}", ledger.FilteredBalanceText);
         }
 
+        [Theory]
+        [MemberData(nameof(TestDatabases.Engines), MemberType = typeof(TestDatabases))]
+        public void LastWeekRunsFromMondayToSunday(string engine)
+        {
+            using var app = new TestApp();
+            HubSteps.Start(app, engine);
+            var caja = CashRegister.Where("Name", "Caja principal").First().CashAccount;
+            var banco = HubSteps.NewBank(app, "Banco A", 0).Account;
+            var monday = Enumerable.Range(7, 7).Select(d => DateTime.Today.AddDays(-d)).First(d => d.DayOfWeek == DayOfWeek.Monday);
+            var ids = new[] { monday.AddSeconds(-1), monday, monday.AddDays(7).AddSeconds(-1), monday.AddDays(7) }
+                .Select(date => HubSteps.Post(date, caja, banco, 10).Id).ToArray();
+
+            var list = app.Main.Navigate<TransactionsMasterViewModel>();
+            list.DateRangeFilter.SelectedOption = DateRangeViewModel.LastWeek;
+            Assert.Equal(new[] { ids[1], ids[2] }, list.ModelsList.Select(m => m.Model.Id).Order());
+        }
+
         /// <summary>
         /// A cash extraction ten days ago, a transfer of the user's own, one by another user at
         /// another workstation, and a voided one with its cancellation.

@@ -187,8 +187,8 @@ namespace Velvelio.App.ViewModels.Controls.Filters
             {
                 Label = "Semana pasada",
                 Description = "En la semana pasada",
-                StartDate = now.AddDays(-(int)now.DayOfWeek + 1).AddDays(-7),
-                EndDate = now.AddDays(-(int)now.DayOfWeek - 1).AddTicks(-1),
+                StartDate = now.AddDays(-(((int)now.DayOfWeek + 6) % 7) - 7),
+                EndDate = now.AddDays(-(((int)now.DayOfWeek + 6) % 7)).AddTicks(-1),
                 Type = DateRange.LastWeek
             };
 
