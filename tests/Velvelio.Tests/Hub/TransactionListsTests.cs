@@ -71,6 +71,11 @@ namespace Velvelio.Tests.Hub
             ledger.DateRangeFilter.SetCustomRange(DateTime.Today.AddDays(-1), DateTime.Today);
             Assert.Equal(4, ledger.MovementsViewModels.Count());
             Assert.Equal($"Sumatoria: {-220m:C}", ledger.FilteredBalanceText);
+
+            // A payment added while the ledger is open shows on refresh, with the balances moved on.
+            HubSteps.Post(DateTime.Now, banco.Account, caja.CashAccount, 5);
+            ledger.RefreshListCommand.Execute(null);
+            Assert.Equal(new[] { (-5m, -125m), (-45m, -120m) }, ledger.MovementsViewModels.Take(2).Select(m => (m.Amount, m.Balance)));
         }
 
         [Theory]

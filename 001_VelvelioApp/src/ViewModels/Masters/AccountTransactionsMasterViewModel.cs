@@ -44,7 +44,7 @@ namespace Velvelio.App.ViewModels.Masters
     {
         /// <summary>
         /// Running balance after each movement, keyed by movement id; built on first read of
-        /// Balances and never cleared here, so it keeps the values from the first calculation.
+        /// Balances and cleared on every refilter.
         /// </summary>
         private List<(long MovementId, decimal Balance)> balances;
         /// <summary>
@@ -135,6 +135,7 @@ namespace Velvelio.App.ViewModels.Masters
         /// </summary>
         protected override void FilterModels()
         {
+            balances = null;
             base.FilterModels();
 
             OnPropertyChanged( nameof(MovementsViewModels) );
