@@ -34,7 +34,7 @@ namespace Velvelio.Tests.Hub
             advanced.ModelsList[2].Account = advanced.AccountsList.Single(a => a.Model.Id == banco.AccountId);
             advanced.ModelsList[2].Amount = 30;
             editor.SaveCommand.Execute(null);
-            Assert.Equal($"El total de los créditos debe ser igual al total de los débitos. Faltan {30m:C} en la columna del haber (créditos)", advanced.ErrorMessage);
+            Assert.Equal($"El total de los créditos debe ser igual al total de los débitos. Faltan {30m:C} en la columna del debe (débitos)", advanced.ErrorMessage);
 
             advanced.ModelsList[1].Amount = 70;
             editor.SaveCommand.Execute(null);

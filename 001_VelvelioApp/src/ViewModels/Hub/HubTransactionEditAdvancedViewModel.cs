@@ -154,7 +154,7 @@ namespace Velvelio.App.ViewModels.Hub
                 return new ValidationResult("Debe haber al menos dos movimientos en la transacción");
             }
             // Uses absolute values, so debits and credits are compared by size whatever their
-            // sign. Example: credits 300 against debits -200 report 100 missing from the credits
+            // sign. Example: credits 300 against debits -200 report 100 missing from the debits
             // column.
             var totalCredits = Math.Abs(TotalCredit);
             var totalDebits = Math.Abs(TotalDebit);
@@ -162,8 +162,8 @@ namespace Velvelio.App.ViewModels.Hub
             {
                 var difference = totalCredits - totalDebits;
                 var textDifference = (difference > decimal.Zero)
-                    ? $"Faltan {difference:C} en la columna del haber (créditos)"
-                    : $"Faltan {-difference:C} en la columna del debe (débitos)"; ;
+                    ? $"Faltan {difference:C} en la columna del debe (débitos)"
+                    : $"Faltan {-difference:C} en la columna del haber (créditos)"; ;
                 return new ValidationResult($"El total de los créditos debe ser igual al total de los débitos. {textDifference}");
             }
             // Grouping is by account id, so a repeated account is caught even when it comes from a
