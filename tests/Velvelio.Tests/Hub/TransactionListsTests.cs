@@ -71,6 +71,28 @@ namespace Velvelio.Tests.Hub
             ledger.DateRangeFilter.SetCustomRange(DateTime.Today.AddDays(-1), DateTime.Today);
             Assert.Equal(4, ledger.MovementsViewModels.Count());
             Assert.Equal($"Sumatoria: {-220m:C}", ledger.FilteredBalanceText);
+
+            // A payment added while the ledger is open shows on refresh, with the balances moved on.
+            HubSteps.Post(DateTime.Now, banco.Account, caja.CashAccount, 5);
+            ledger.RefreshListCommand.Execute(null);
+            Assert.Equal(new[] { (-5m, -125m), (-45m, -120m) }, ledger.MovementsViewModels.Take(2).Select(m => (m.Amount, m.Balance)));
+        }
+
+        [Theory]
+        [MemberData(nameof(TestDatabases.Engines), MemberType = typeof(TestDatabases))]
+        public void LastWeekRunsFromMondayToSunday(string engine)
+        {
+            using var app = new TestApp();
+            HubSteps.Start(app, engine);
+            var caja = CashRegister.Where("Name", "Caja principal").First().CashAccount;
+            var banco = HubSteps.NewBank(app, "Banco A", 0).Account;
+            var monday = Enumerable.Range(7, 7).Select(d => DateTime.Today.AddDays(-d)).First(d => d.DayOfWeek == DayOfWeek.Monday);
+            var ids = new[] { monday.AddSeconds(-1), monday, monday.AddDays(7).AddSeconds(-1), monday.AddDays(7) }
+                .Select(date => HubSteps.Post(date, caja, banco, 10).Id).ToArray();
+
+            var list = app.Main.Navigate<TransactionsMasterViewModel>();
+            list.DateRangeFilter.SelectedOption = DateRangeViewModel.LastWeek;
+            Assert.Equal(new[] { ids[1], ids[2] }, list.ModelsList.Select(m => m.Model.Id).Order());
         }
 
         /// <summary>
