@@ -21,7 +21,10 @@ namespace Velvelio.Tests.Sales
             form.GeneralInfo.OperationKind = form.GeneralInfo.OperationKindsList.Single(o => o.Model?.Id == shop.OperationKind.Id);
             form.GeneralInfo.Competence = form.GeneralInfo.CompetencesList.Single(c => c.Model?.Id == shop.Competence.Id);
             form.GeneralInfo.ToggleIsNewVehicleCommand.Execute(null);
+            // "Ver" opens only a real client, not the "no client" entry.
+            Assert.False(form.ClientInfo.OpenClientDetailsCommand.CanExecute(null));
             form.ClientInfo.Client = form.ClientInfo.ClientsList.Single(c => c.Id == shop.Client.Id);
+            Assert.True(form.ClientInfo.OpenClientDetailsCommand.CanExecute(null));
 
             var line = form.LinesTable.Lines[0];
             line.Option = form.LinesTable.OptionsList.OfType<LineProductOption>().Single();

@@ -32,7 +32,7 @@ namespace Velvelio.App.ViewModels.NewSale {
 
         public ClientInfoViewModel(INavigationService navigationService) {
             this.navigationService = navigationService;
-            OpenClientDetailsCommand = new RelayCommand(OpenClientDetails, () => Client != null);
+            OpenClientDetailsCommand = new RelayCommand(OpenClientDetails, () => Client?.Model != null);
             AddClientCommand = new RelayCommand(AddClient);
         }
 
