@@ -52,6 +52,16 @@ namespace Velvelio.Tests.Sales
             Assert.Equal((200m, 200m, true), (form.LinesTable.Total, ((PaymentsTableViewModel)form.MoneyTable).CashPayment.Amount, form.GeneralInfo.IsNewVehicle));
             Assert.True(form.SaveCommand.CanExecute(null));
             Assert.False(shop.Main.IsQuickSaleOpen);
+
+            // Paid by card, the full sale opens balanced with nothing in cash.
+            shop.Main.IsQuickSaleOpen = true;
+            quick = shop.Main.QuickSaleViewModel;
+            quick.SelectedProduct = quick.ProductsList.Single();
+            quick.Price = 4200;
+            quick.SelectedPaymentMethod = quick.PaymentMethodsList.Single(p => p.Value?.Id == shop.Card.Id);
+            quick.OpenFullSaleCommand.Execute(null);
+            var payments = (PaymentsTableViewModel)((SaleEditViewModel)shop.Main.SelectedTab.Page).MoneyTable;
+            Assert.Equal((0m, 4200m), (payments.CashPayment.Amount, payments.Total));
         }
     }
 }

@@ -436,10 +436,12 @@ namespace Velvelio.App.ViewModels.NewSale
             }
 
             // The same price fills the product and the payment, so a quick sale balances with no
-            // edits; with no method it goes to cash.
+            // edits; a method takes the place of the cash the product put in, with no method it
+            // goes to cash.
             if (req.PaymentMethod!=null)
             {
                 paymentsTable.AddPaymentMethod(req.PaymentMethod, req.Price);
+                paymentsTable.CashPayment.Amount = 0;
             }
             else
             {
