@@ -105,6 +105,31 @@ namespace Velvelio.Tests.Sales
 
         [Theory]
         [MemberData(nameof(TestDatabases.Engines), MemberType = typeof(TestDatabases))]
+        public void HistoriesWithinOneSecondFollowTheirRunningBalance(string engine)
+        {
+            using var app = new TestApp();
+            var shop = new Shop(app, engine);
+            var debt = shop.Debt(5000);
+            var deposit = shop.Deposit(10000);
+            for (var i = 0; i < 2; i++)
+            {
+                var builder = new SaleBuilder { CashRegister = shop.Register, Client = shop.Client };
+                builder.AddSaleLine(SaleLineInfo.ForDebtPayment(debt, 1000));
+                builder.AddPayment(SalePaymentInfo.ForDeposit(deposit, 1000));
+                new CancellationTransactionBuilder(transaction: builder.Create().Transaction).Create();
+            }
+            // MariaDB keeps whole seconds, so rows of one second tie on the date.
+            Transaction.NewQuery().Update(new { TransactionDate = DateTime.Today });
+
+            // Each row's balance is the one above it plus its amount.
+            decimal balance = 0;
+            Assert.All(shop.Main.Navigate<DebtDetailsViewModel>(debt).ViewModel.Logs, l => Assert.Equal(balance += l.Amount, l.UnpaidAmount));
+            balance = 0;
+            Assert.All(shop.Main.Navigate<DepositDetailsViewModel>(deposit).ViewModel.Logs, l => Assert.Equal(balance += l.Amount, l.AvailableAmount));
+        }
+
+        [Theory]
+        [MemberData(nameof(TestDatabases.Engines), MemberType = typeof(TestDatabases))]
         public void ClientsListShowsDebtAndDepositTotalsAndOpensDetails(string engine)
         {
             using var app = new TestApp();

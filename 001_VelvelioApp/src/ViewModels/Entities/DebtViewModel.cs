@@ -119,12 +119,12 @@ namespace Velvelio.App.ViewModels.Entities {
         private IList<LogViewModel> PrepareLogs()
         {
             // Ordered by the transaction date, not the movement creation time, so the history
-            // follows the dates the transactions carry.
+            // follows the dates the transactions carry; then by id, as the running balance is.
             var logs = Movement.Where("AccountId", Model.AccountId)
                     .Select("Movements.*")
                     .WithScope(Movement.AccountBalanceScope)
                     .Join("Transactions", "Movements.TransactionId", "Transactions.Id")
-                    .OrderBy("Transactions.TransactionDate")
+                    .OrderBy("Transactions.TransactionDate", "Movements.Id")
                     .WithRelation("Account")
                     .WithRelation("Transaction")
                     .Get()

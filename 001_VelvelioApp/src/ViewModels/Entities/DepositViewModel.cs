@@ -130,12 +130,12 @@ namespace Velvelio.App.ViewModels.Entities {
 
         private IList<LogViewModel> PrepareLogs()
         {
-            // Uses the same query as the debt history, ordered by transaction date.
+            // Uses the same query as the debt history, ordered by transaction date, then by id.
             var logs = Movement.Where("AccountId", Model.AccountId)
                     .Select("Movements.*")
                     .WithScope(Movement.AccountBalanceScope)
                     .Join("Transactions", "Movements.TransactionId", "Transactions.Id")
-                    .OrderBy("Transactions.TransactionDate")
+                    .OrderBy("Transactions.TransactionDate", "Movements.Id")
                     .WithRelation("Account")
                     .WithRelation("Transaction")
                     .Get()
