@@ -108,8 +108,12 @@ namespace Velvelio.Tests.Startup
             var isConnected = typeof(StartupViewModel).GetField("isConnectedToDatabase", BindingFlags.NonPublic | BindingFlags.Instance);
             Assert.True((bool)isConnected.GetValue(app.Startup));
 
-            app.Startup.Navigate<LoginViewModel>().DisconnectFromDatabaseCommand.Execute(null);
-            Assert.False((bool)isConnected.GetValue(app.Startup));
+            // Each page Start shows while disconnecting is decided with the connection unchecked.
+            var login = app.Startup.Navigate<LoginViewModel>();
+            var flags = new List<bool>();
+            app.Startup.PropertyChanged += (_, _) => flags.Add((bool)isConnected.GetValue(app.Startup));
+            login.DisconnectFromDatabaseCommand.Execute(null);
+            Assert.Equal(new[] { false, false }, flags);
 
             // Connected again so that the test database is removed on dispose.
             app.Get<ConnectionService>().ConnectionInfo = app.ConnectionInfo;
