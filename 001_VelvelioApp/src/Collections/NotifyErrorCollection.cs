@@ -26,10 +26,18 @@ namespace Velvelio.App.Collections
 
         public NotifyErrorCollection(IEnumerable<T> collection) : base(collection)
         {
+            foreach (T item in this)
+            {
+                RegisterItem(item);
+            }
         }
 
         public NotifyErrorCollection(List<T> list) : base(list)
         {
+            foreach (T item in this)
+            {
+                RegisterItem(item);
+            }
         }
 
         public bool HasErrors => errors.Count > 0;
@@ -58,6 +66,11 @@ namespace Velvelio.App.Collections
             if (errors.TryGetValue(item, out ValidationResult value))
             {
                 errors.Remove(item);
+
+                if (!HasErrors)
+                {
+                    OnPropertyChanged(nameof(HasErrors));
+                }
 
                 if (value.ErrorMessage == ErrorMessage)
                 {
@@ -113,6 +126,7 @@ namespace Velvelio.App.Collections
         protected override void ClearItems()
         {
             // Reset notifications carry no old items, so every handler is removed here by hand.
+            bool hadErrors = HasErrors;
             foreach (T item in this)
             {
                 UnregisterItem(item);
@@ -121,6 +135,12 @@ namespace Velvelio.App.Collections
             base.ClearItems();
             errors.Clear();
             ErrorMessage = string.Empty;
+
+            if (hadErrors)
+            {
+                OnErrorsChanged(null);
+                OnPropertyChanged(nameof(HasErrors));
+            }
         }
 
         private void Item_PropertyChanged(object sender, PropertyChangedEventArgs e)
@@ -140,8 +160,9 @@ namespace Velvelio.App.Collections
 
             if (item.HasErrors)
             {
-                // Only the first error for the changed property is kept.
-                ValidationResult validationResult = item.GetErrors(e.PropertyName).OfType<ValidationResult>().FirstOrDefault();
+                // Only the first error for the changed property, or else for the item, is kept.
+                ValidationResult validationResult = item.GetErrors(e.PropertyName).OfType<ValidationResult>().FirstOrDefault()
+                    ?? item.GetErrors(null)?.OfType<ValidationResult>().FirstOrDefault();
                 errors[item] = validationResult ?? new ValidationResult("PropertyName");
 
                 string errorMessage = validationResult?.ErrorMessage;
