@@ -4,8 +4,8 @@ namespace Velvelio.App.Policies
     {
         public static bool ViewAny(IAuthorizable user)
         {
-            // A null user is allowed here, so user lists can show with no one signed in.
-            return user == null || user.IsAdmin;
+            // Only a signed-in admin may list users.
+            return user != null && user.IsAdmin;
         }
 
         public static bool View(IAuthorizable user, Models.User model)
