@@ -66,9 +66,9 @@ namespace Velvelio.App.Services
             // Queued messages go out in the order they were sent. The list is cleared only after
             // all of them have run, so an exception from a handler leaves every message in the
             // queue, including those already delivered.
-            foreach (var action in this.delayedActions)
+            for (var i = 0; i < this.delayedActions.Count; i++)
             {
-                action();
+                this.delayedActions[i]();
             }
             this.delayedActions.Clear();
         }
