@@ -72,6 +72,7 @@ namespace Velvelio.App.ViewModels.CashReport
 					oldValue?.OnTabDeselected();
 					CurrentTab.OnTabSelected();
 					OnPropertyChanged(nameof(IsShowingCashClosureTab));
+					OnPropertyChanged(nameof(CurrentTabIsEmpty));
 				}
 			}
 		}
