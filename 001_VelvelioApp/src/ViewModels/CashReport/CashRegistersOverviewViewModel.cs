@@ -29,8 +29,10 @@ namespace Velvelio.App.ViewModels.CashReport
 
 		public override void Tick()
 		{
-			// Max throws on an empty sequence, so this assumes Refresh has built at least one
-			// period.
+			// Max throws on an empty sequence, so nothing is shown until Refresh has built at
+			// least one period.
+			if (!Periods.Any())
+				return;
 			var date = Periods.Max(p => p.EndingDate);
 			ResumeHeaderSubtitle = "Mostrando todas las cajas abiertas hasta " +
 				date.Humanize(false);
