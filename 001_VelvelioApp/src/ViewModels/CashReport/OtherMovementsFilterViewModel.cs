@@ -59,15 +59,16 @@ namespace Velvelio.App.ViewModels.CashReport {
 
         /// <summary>
         /// Each refresh replaces all the tab objects. This drops their filter state, and
-        /// lastSelectedTab can point to a tab that is no longer in the list. SelectTab then turns
-        /// down that stale tab.
+        /// lastSelectedTab is moved to the new tab with the same title.
         /// </summary>
         private void Refresh() {
             // generate all tabs
             OptionsList = parent.Context.OtherMovementsGroups.Select(g => new OtherMovementsTabViewModel(g)).ToList();
-            // Falls back to the first group, or stays null when there are no groups.
-            if (lastSelectedTab is null) {
-                lastSelectedTab = OptionsList.FirstOrDefault();
+            // Keeps the same group when it is still listed, else falls back to the first group,
+            // or null when there are no groups.
+            if (lastSelectedTab is null || !OptionsList.Contains(lastSelectedTab)) {
+                var previousTitle = (lastSelectedTab as OtherMovementsTabViewModel)?.Title;
+                lastSelectedTab = OptionsList.FirstOrDefault(t => t.Title == previousTitle) ?? OptionsList.FirstOrDefault();
             }
             // A tab is picked only when the parent has none. Otherwise the selection the user
             // already made is kept.
