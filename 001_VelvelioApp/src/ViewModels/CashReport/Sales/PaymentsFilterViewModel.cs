@@ -77,7 +77,7 @@ namespace Velvelio.App.ViewModels.CashReport.Sales {
                 .ToList();
             Total = OptionsList.Sum(o => o.Amount);
             // select last or first tab
-            if (lastSelectedTab is null) {
+            if (lastSelectedTab is null || (lastSelectedTab != SummaryTab && !OptionsList.Contains(lastSelectedTab))) {
                 lastSelectedTab = SummaryTab;
             }
             if (parent.CurrentTabIsEmpty) {
