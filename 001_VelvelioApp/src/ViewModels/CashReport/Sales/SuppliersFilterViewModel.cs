@@ -31,10 +31,9 @@ namespace Velvelio.App.ViewModels.CashReport.Sales
         }
 
         /// <summary>
-        /// While there are no supplier groups an empty tab stands in for the summary, and each read
-        /// creates a new instance.
+        /// While there are no supplier groups the parent's empty tab stands in for the summary.
         /// </summary>
-        public ICashRegisterTab SummaryTab => allOptionsList.Count > 0 ? summaryTab : new EmptyTabViewModel();
+        public ICashRegisterTab SummaryTab => allOptionsList.Count > 0 ? summaryTab : parent.EmptyTab;
         public IRelayCommand<ICashRegisterTab> SelectTabCommand { get; }
 
         public decimal Total
@@ -105,7 +104,7 @@ namespace Velvelio.App.ViewModels.CashReport.Sales
             Total = allOptionsList.Sum(o => o.Amount);
             SuppliersTotal = SuppliersList.Sum(o => o.Amount);
 
-            if (lastSelectedTab == null)
+            if (lastSelectedTab == null || (lastSelectedTab != summaryTab && !allOptionsList.Contains(lastSelectedTab)))
             {
                 lastSelectedTab = SummaryTab;
             }
@@ -143,7 +142,7 @@ namespace Velvelio.App.ViewModels.CashReport.Sales
             }
             else
             {
-                // Goes back to the tab chosen last, or to the summary if none was ever chosen.
+                // Goes back to the tab chosen last, or to the summary if none was chosen or it was replaced by a refresh.
                 SelectTab(lastSelectedTab ?? SummaryTab);
             }
         }
