@@ -29,7 +29,14 @@ namespace Velvelio.Tests.Config
             app.Main.Navigate<BankFormViewModel>(locked).UserPermissions.Single().SelectedPermissionIndex = 2;
             app.Main.Navigate<BankFormViewModel>(writeOnly).UserPermissions.Single().SelectedPermissionIndex = 1;
             app.Main.Navigate<ExpenseFormViewModel>(expense).UserPermissions.Single().SelectedPermissionIndex = 2;
+            // Another admin opening the form reads the levels without saving them again.
+            var setBy = Auth.UserId();
+            var otherAdmin = new User { Name = "Otra admin", Password = Auth.Hash("secreto123"), Role = UserRole.Admin };
+            otherAdmin.Save();
+            Auth.Logout(false);
+            Auth.ForceLoginAs(otherAdmin, false);
             Assert.Equal(AccountPermissionLevel.Locked, app.Main.Navigate<BankFormViewModel>(locked).UserPermissions.Single().PermissionLevel);
+            Assert.All(UserAccountPermissions.All(), p => Assert.Equal(setBy, p.CreatedByUserId));
 
             Auth.ForceLoginAs(User.Find(cashier.Id));
             WeakReferenceMessenger.Default.Send(new StartupCompletedMessage());

@@ -63,8 +63,8 @@ namespace Velvelio.App.ViewModels.Entities
                     OnPropertyChanged(nameof(PermissionLevelInfo));
                     OnPropertyChanged(nameof(PermissionLevel));
                     
-                    // Every effective change persists immediately, including the first assignment
-                    // from either constructor.
+                    // Every effective change persists immediately; the constructors set the field
+                    // directly, so loading does not save.
                     Save();
                 }
             }
@@ -73,14 +73,14 @@ namespace Velvelio.App.ViewModels.Entities
         public UserAccountPermissionsViewModel(UserAccountPermissions model)
         {
             Model = model;
-            // Model must be set before this line because Save reads AccountId and UserId from it.
-            SelectedPermissionIndex = GetAccountPermissionIndex(User.Find(model.UserId)!.GetPermissionLevel(model.AccountId));
+            // Model must be set before this line because User reads UserId from it.
+            selectedPermissionIndex = GetAccountPermissionIndex(User.GetPermissionLevel(model.AccountId));
         }
 
         public UserAccountPermissionsViewModel(User user, Account account)
         {
             Model = new UserAccountPermissions(user, account);
-            SelectedPermissionIndex = GetAccountPermissionIndex(user.GetPermissionLevel(account.Id));
+            selectedPermissionIndex = GetAccountPermissionIndex(user.GetPermissionLevel(account.Id));
         }
 
         /// <summary>
