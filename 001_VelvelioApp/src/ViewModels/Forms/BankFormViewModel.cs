@@ -62,7 +62,7 @@ namespace Velvelio.App.ViewModels.Forms
     /// Obtiene los permisos de cada usuario respecto a la cuenta.
     /// </summary>
     public IEnumerable<UserAccountPermissionsViewModel> UserPermissions => userPermissions ??=
-      Users.Select(user => new UserAccountPermissionsViewModel(user, model.Account));
+      Users.Select(user => new UserAccountPermissionsViewModel(user, model.Account)).ToList();
 
     /// <summary>
     /// Obtiene el comando para crear un usuario.

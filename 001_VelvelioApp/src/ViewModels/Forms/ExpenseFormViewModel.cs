@@ -53,7 +53,7 @@ namespace Velvelio.App.ViewModels.Forms
 		/// Cached like Users; one permissions row per non-admin user for this expense's account.
 		/// </summary>
 		public IEnumerable<UserAccountPermissionsViewModel> UserPermissions => userPermissions ??=
-			Users.Select(user => new UserAccountPermissionsViewModel(user, model.Account));
+			Users.Select(user => new UserAccountPermissionsViewModel(user, model.Account)).ToList();
 
 		public IRelayCommand CreateUserCommand { get; }
 
