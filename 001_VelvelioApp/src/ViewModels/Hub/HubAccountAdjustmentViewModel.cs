@@ -335,8 +335,8 @@ namespace Velvelio.App.ViewModels.Hub
 
             // The list is sorted by name so the selector shows a stable alphabetical order.
             list.Sort((a, b) => a.Name.CompareTo(b.Name));
-            // The field is assigned directly, so no PropertyChanged is raised for AccountsList.
-            accountsList = list;
+            // The property is assigned, so PropertyChanged is raised for AccountsList.
+            AccountsList = list;
         }
 
         public void OnNavigatedTo(NavigationEvent e)
