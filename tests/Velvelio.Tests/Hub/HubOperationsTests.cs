@@ -146,6 +146,10 @@ namespace Velvelio.Tests.Hub
 
             var supplierSettlement = HubSteps.Open<HubSupplierSettlementViewModel>(app, "Liquidación de organismo");
             supplierSettlement.Supplier = supplierSettlement.SuppliersList.Single(s => s.Model.Id == registro.Id);
+            // The chosen supplier can be cleared and chosen again.
+            supplierSettlement.Supplier = null;
+            Assert.False(supplierSettlement.IsSupplierSelected);
+            supplierSettlement.Supplier = supplierSettlement.SuppliersList.Single(s => s.Model.Id == registro.Id);
             supplierSettlement.PaymentAccount.SelectedItem = supplierSettlement.PaymentAccount.Items.Single(a => a.Model.Id == caja.CashAccountId);
             supplierSettlement.Amount = 550;
             Assert.Equal((600m, 50m), (supplierSettlement.TotalSalesAmount, supplierSettlement.FeesAmount));

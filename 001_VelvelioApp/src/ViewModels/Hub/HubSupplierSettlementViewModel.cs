@@ -331,7 +331,7 @@ namespace Velvelio.App.ViewModels.Hub
 
         private DateTime GetSettlementDate()
         {
-            var date = Supplier!.Model.SettlementPeriod switch
+            var date = Supplier?.Model.SettlementPeriod switch
             {
                 SettlementPeriod.Monthly => DateRangeViewModel.LastMonth.EndDate,
                 SettlementPeriod.Fortnightly => DateRangeViewModel.LastFortnight.EndDate,
