@@ -54,6 +54,7 @@ namespace Velvelio.App.ViewModels.NewSale.Lines
                     fixUps.Add(saleLine.Debt.Id, saleLine.Price);
                 }
             }
+            cachedDebtList = null;
             DebtsListChanged?.Invoke(this, EventArgs.Empty);
         }
 
@@ -151,9 +152,8 @@ namespace Velvelio.App.ViewModels.NewSale.Lines
                 {
                     return cachedDebtList;
                 }
-                // Client is dereferenced without a null check; the list requires a client view
-                // model to be set.
-                var client = saleContext.Client.Model;
+                // Client may be unset, in which case a null client is passed to the query.
+                var client = saleContext.Client?.Model;
                 var newList = LoadDebtsList(client);
                 // Drops selections missing from the new list and removes still-valid selections
                 // from it, so taken debts are not shown twice.
