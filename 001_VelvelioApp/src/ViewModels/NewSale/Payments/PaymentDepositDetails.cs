@@ -24,6 +24,7 @@ namespace Velvelio.App.ViewModels.NewSale.Payments
         private readonly IDepositsListContext depositsListContext;
         private IReadOnlyList<DepositViewModel> depositsList;
         private readonly ISaleContext saleContext;
+        private bool disposed;
         public IPaymentOption Option { get; }
         public IRelayCommand ClearDepositCommand { get; }
         public IRelayCommand<DepositViewModel> SelectDepositCommand { get; }
@@ -74,6 +75,7 @@ namespace Velvelio.App.ViewModels.NewSale.Payments
             // the amount.
             depositEditor.Saved += (sender, e) =>
             {
+                if (disposed) return;
                 Deposit = new DepositViewModel(e.Model);
             };
         }
@@ -148,6 +150,7 @@ namespace Velvelio.App.ViewModels.NewSale.Payments
 
         public void Dispose()
         {
+            disposed = true;
             depositsListContext.DepositsListChanged -= DepositsListProvider_DepositsListChanged;
             depositsListContext.DepositInvalidationRequested -= DepositsListProvider_DepositInvalidationRequested;
             // Releases the held deposit so other lines can pick it.
