@@ -54,6 +54,7 @@ namespace Velvelio.App.ViewModels.NewSale.Payments
                     fixUps.Add(salePayment.Deposit.Id, salePayment.Amount);
                 }
             }
+            cachedDepositsList = null;
             DepositsListChanged?.Invoke(this, EventArgs.Empty);
         }
 
@@ -139,9 +140,8 @@ namespace Velvelio.App.ViewModels.NewSale.Payments
                 {
                     return cachedDepositsList;
                 }
-                // Reading this with no client in the context throws, since Client is dereferenced
-                // without a null check.
-                Client client = saleContext.Client.Model;
+                // With no client in the context, the list is loaded for a null client.
+                Client client = saleContext.Client?.Model;
                 List<DepositViewModel> newList = LoadDepositsList(client);
                 InvalidateSelectedDeposits(newList);
                 SortList(newList);
