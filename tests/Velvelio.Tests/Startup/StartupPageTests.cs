@@ -46,7 +46,9 @@ namespace Velvelio.Tests.Startup
             page.SaveCommand.Execute(null);
             Assert.Contains("Debe contener entre 8 y 64 caracteres. ", page.GetErrors(nameof(page.Password)).Select(e => e.ErrorMessage));
 
+            // Changing the password checks the confirmation again.
             page.Password = "segura123";
+            Assert.Contains("Las contraseñas no coinciden", page.GetErrors(nameof(page.PasswordConfirm)).Select(e => e.ErrorMessage));
             page.SaveCommand.Execute(null);
             Assert.Contains("Las contraseñas no coinciden", page.GetErrors(nameof(page.PasswordConfirm)).Select(e => e.ErrorMessage));
             Assert.Empty(User.All());

@@ -59,7 +59,7 @@ public class FirstUserCreateViewModel : ObservableValidator, INavigationPage
             // no error shows before the user reaches it.
             if (PasswordConfirm != "")
             {
-                ValidateProperty(nameof(PasswordConfirm), nameof(Password));
+                ValidateProperty(PasswordConfirm, nameof(PasswordConfirm));
             }
         }
     }
