@@ -308,7 +308,7 @@ namespace Velvelio.Database.Eloquent
                 Parent = Parent,
                 QueryAlias = QueryAlias,
                 Method = Method,
-                Clauses = Clauses,
+                Clauses = Clauses.Select(c => c.Clone()).ToList(),
             };
         }
 
@@ -319,8 +319,10 @@ namespace Velvelio.Database.Eloquent
             clone.Parent = Parent;
             clone.QueryAlias = QueryAlias;
             clone.Method = Method;
-            clone.eagerLoad = eagerLoad;
-            clone.scopes = scopes;
+            clone.eagerLoad = new Dictionary<string, Action<QueryScope>>(eagerLoad);
+            clone.scopes = scopes
+                .Select(s => s.Equals((Action<QueryScope>)SoftDeleteScope) ? (Action<QueryScope>)clone.SoftDeleteScope : s)
+                .ToList();
 
             return clone;
         }
@@ -393,7 +395,7 @@ namespace Velvelio.Database.Eloquent
 
             // The deleted-at column is set to null on every row matched by the current filters;
             // true means at least one row changed.
-            int affectedRows = Update(data);
+            int affectedRows = Clone().WithTrashed().Update(data);
 
             return affectedRows > 0;
         }
@@ -576,7 +578,7 @@ namespace Velvelio.Database.Eloquent
             if (models.Count > 0)
             {
                 //before passing models to relationship they must be downcasted to preserve dynamic dispatch of overloaded methods
-                EagerLoadRelations(models.Cast<IModel>());
+                EagerLoadRelations(models.Cast<IModel>(), transaction, timeout);
             }
 
             return models;

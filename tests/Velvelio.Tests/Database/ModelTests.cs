@@ -40,6 +40,10 @@ namespace Velvelio.Tests.Database
             Assert.Single(Author.All());
             var trashed = Author.NewQuery().WithTrashed().Find(author.Id);
             Assert.NotNull(trashed.DeletedAt);
+
+            // Restore reaches the trashed row past the soft-delete scope.
+            Assert.True(Author.Where("Id", author.Id).Restore());
+            Assert.Null(Author.Find(author.Id).DeletedAt);
         }
 
         [Theory]
