@@ -76,7 +76,7 @@ namespace Velvelio.Database.Eloquent.Relations
             if (HasComponent("select"))
             {
                 ClearComponent("select");
-                Select($"{parent.Prototype.TableName}.*");
+                Select($"{Model<TRelated>.GetPrototype().TableName}.*");
             }
 
             // The pivot keys are aliased as pivot_<key> so each row carries the parent key it was
