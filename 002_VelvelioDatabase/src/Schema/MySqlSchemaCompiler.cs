@@ -120,14 +120,13 @@ namespace Velvelio.Database.Schema
 
         public override string CompileDisableForeignKeyConstraints()
         {
-            // GLOBAL changes the setting for new sessions on the whole server, not just this
-            // connection.
-            return "SET GLOBAL FOREIGN_KEY_CHECKS = 0;";
+            // SESSION changes the setting for this connection only, not the whole server.
+            return "SET SESSION FOREIGN_KEY_CHECKS = 0;";
         }
 
         public override string CompileEnableForeignKeyConstraints()
         {
-            return "SET GLOBAL FOREIGN_KEY_CHECKS = 1;";
+            return "SET SESSION FOREIGN_KEY_CHECKS = 1;";
         }
 
         protected override string OpeningIdentifier { get; set; } = "`";
