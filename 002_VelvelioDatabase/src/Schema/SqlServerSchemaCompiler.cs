@@ -19,7 +19,9 @@ namespace Velvelio.Database.Schema
         {
             // Type 'U' limits the match to user tables, so views and system objects with the same
             // name are not counted.
-            var sql = "select count(*) from sysobjects where type = 'U' and name = ?";
+            var sql = String.IsNullOrEmpty(databaseName)
+                ? "select count(*) from sysobjects where type = 'U' and name = ?"
+                : "select count(*) from " + Wrap(databaseName) + ".dbo.sysobjects where type = 'U' and name = ?";
 
             return PrepareResult(sql, new List<object>(){ tableName });
         }
@@ -101,8 +103,15 @@ namespace Velvelio.Database.Schema
 
         public override string CompileDropDefault(string tableName, string columnName)
         {
-            return "ALTER TABLE "  + WrapTable(tableName) + " ALTER COLUMN " + WrapColumn(columnName) +
-                   " DROP DEFAULT";
+            // Defaults are named constraints here, so the name is looked up and dropped with dynamic SQL.
+            var quotedTable = tableName?.Replace("'", "''");
+            var quotedColumn = columnName?.Replace("'", "''");
+            var wrappedTable = WrapTable(tableName).Replace("'", "''");
+            return "DECLARE @DF_NAME NVARCHAR(255);\n" +
+                   "DECLARE @SQL NVARCHAR(4000);\n" +
+                   "SELECT @DF_NAME = d.name FROM sys.default_constraints d INNER JOIN sys.columns c ON c.object_id = d.parent_object_id AND c.column_id = d.parent_column_id WHERE d.parent_object_id = OBJECT_ID('" + quotedTable + "') AND c.name = '" + quotedColumn + "';\n" +
+                   "SET @SQL = N'ALTER TABLE " + wrappedTable + " DROP CONSTRAINT ' + QUOTENAME(@DF_NAME);\n" +
+                   "IF @SQL IS NOT NULL EXEC(@SQL);";
         }
 
         public override string CompileDropUnique(string tableName, string indexName)
