@@ -54,9 +54,9 @@ namespace Velvelio.Database
                 }
                 else if (value is string asString)
                 {
-                    // Parsed with the current culture, so separators depend on the thread's
-                    // locale.
-                    parsedValue = decimal.Parse(asString);
+                    // Parsed with the invariant culture, so separators do not depend on the
+                    // thread's locale.
+                    parsedValue = decimal.Parse(asString, System.Globalization.CultureInfo.InvariantCulture);
                 }
                 else
                 {
