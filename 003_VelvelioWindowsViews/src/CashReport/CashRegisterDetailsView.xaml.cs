@@ -8,8 +8,8 @@ namespace Velvelio.Windows.Views.CashReport;
 public partial class CashRegisterDetailsView : UserControl
 {
     /// <summary>
-    /// Starts a one-second DispatcherTimer that ticks on the UI thread for as long as the control
-    /// lives; each tick refreshes whatever view model is the current DataContext.
+    /// Starts a one-second DispatcherTimer that ticks on the UI thread while the control is
+    /// loaded; each tick refreshes whatever view model is the current DataContext.
     /// </summary>
     public CashRegisterDetailsView()
     {
@@ -19,6 +19,8 @@ public partial class CashRegisterDetailsView : UserControl
         timer.Tick += DispatcherTimer_Tick;
         timer.Interval = new TimeSpan(0, 0, 1);
         timer.Start();
+        Loaded += (_, _) => timer.Start();
+        Unloaded += (_, _) => timer.Stop();
     }
 
     public BaseDetailsViewModel? ViewModel => DataContext as BaseDetailsViewModel;
