@@ -15,6 +15,13 @@ public partial class ConfigDatabaseView : UserControl, IRecipient<ShowPopUpWindo
     {
         InitializeComponent();
         WeakReferenceMessenger.Default.RegisterAll(this);
+        Loaded += (_, _) =>
+        {
+            if (!WeakReferenceMessenger.Default.IsRegistered<ShowPopUpWindowMessage>(this))
+            {
+                WeakReferenceMessenger.Default.RegisterAll(this);
+            }
+        };
         // Unregistering on Unload stops a view that has left the visual tree from still opening
         // dialogs.
         Unloaded += (_, _) => WeakReferenceMessenger.Default.UnregisterAll(this);
