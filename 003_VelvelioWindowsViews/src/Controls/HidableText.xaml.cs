@@ -17,11 +17,11 @@ public partial class HidableText : UserControl
         InitializeComponent();
     }
     /// <summary>
-    /// Registered without a change callback, so setting TextToHide alone does not update the
+    /// Registered with a change callback, so setting TextToHide alone also updates the
     /// displayed text.
     /// </summary>
     public static readonly DependencyProperty TextToHideProperty =
-        DependencyProperty.Register("TextToHide", typeof(string), typeof(HidableText));
+        DependencyProperty.Register("TextToHide", typeof(string), typeof(HidableText), new PropertyMetadata(null, OnIsHiddenChanged));
 
     public string TextToHide
     {
@@ -45,12 +45,17 @@ public partial class HidableText : UserControl
     private static void OnIsHiddenChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
     {
         HidableText hidableText = (HidableText)d;
-        // The text is copied here, on each IsHidden change, before the visibility check.
+        // The text is copied here, on each IsHidden or TextToHide change, before the visibility check.
         hidableText.TextBlock.Text = hidableText.TextToHide;
         if (hidableText.IsHidden)
         {
             hidableText.TextBlock.Visibility= Visibility.Hidden;
             hidableText.Lock.Visibility = Visibility.Visible;
+        }
+        else
+        {
+            hidableText.TextBlock.Visibility = Visibility.Visible;
+            hidableText.Lock.Visibility = Visibility.Hidden;
         }
     }
 }
