@@ -41,9 +41,9 @@ public class BarCollider
 
                 var width = barPlot.BarWidth;
                 var x = barPlot.PositionOffset + barPlot.Positions[j] - width / 2;
-                // Y is the bar's base, and the height is the absolute value, so negative bars also
-                // give a positive-height rectangle.
-                var y = barPlot.ValueBase + barPlot.ValueOffsets[j];
+                // Y is the bar's lower edge (the base, or base plus value for negative bars), and the
+                // height is the absolute value, so negative bars also give a positive-height rectangle.
+                var y = barPlot.ValueBase + barPlot.ValueOffsets[j] + Math.Min(value, 0.0);
 
                 barColliders.Add(new BarCollider(i, j, new Rect(x, y, width, Math.Abs(value))));
             }
