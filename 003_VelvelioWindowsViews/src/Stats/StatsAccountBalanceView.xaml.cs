@@ -146,6 +146,13 @@ namespace Velvelio.Windows.Views.Stats
         /// </summary>
         private void MyPlot_MouseMove(object sender, System.Windows.Input.MouseEventArgs e)
         {
+            if (!myScatterPlot.IsVisible || myScatterPlot.Xs.Length == 0)
+            {
+                mouseIsOverElement = false;
+                myPlot.Cursor = null;
+                return;
+            }
+
             var m = myPlot.GetMouseCoordinates();
             var mouseX = m.x;
             var mouseY = m.y;

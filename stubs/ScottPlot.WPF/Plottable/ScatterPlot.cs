@@ -19,7 +19,7 @@ namespace ScottPlot.Plottable
             Ys = ys;
         }
 
-        internal double[] Xs { get; private set; }
+        public double[] Xs { get; private set; }
         internal double[] Ys { get; private set; }
         internal double LineWidth { get; set; } = 1;
         internal double MarkerSize { get; set; } = 5;
