@@ -82,12 +82,12 @@ public class CashClosureBuilder : Builder<CashClosure>
                 return;
             }
 
-            throw new CashRegisteredAlreadyClosedException();
+            throw new CashRegisterAlreadyClosedException();
         }
 
         if (actualLastActiveClosure is not null && !PreviousCashClosure.Equals(actualLastActiveClosure))
         {
-            throw new CashRegisteredAlreadyClosedException();
+            throw new CashRegisterAlreadyClosedException();
         }
     }
 

@@ -19,14 +19,14 @@ namespace Velvelio.App.Services
         public delegate bool PolicyMethod(IAuthorizable user);
         public delegate bool PolicyMethod<TModel>(IAuthorizable user, TModel model);
 
-        private static long logedUserId = 0;
+        private static long loggedUserId = 0;
         private static User? cachedUser = null;
         private static DateTime cacheExpiration = DateTime.Now;
         private static readonly TimeSpan cacheDuration = TimeSpan.FromSeconds(30);
 
         public static User User()
         {
-            if (logedUserId == 0)
+            if (loggedUserId == 0)
             {
                 throw new NotAuthenticatedException();
             }
@@ -35,7 +35,7 @@ namespace Velvelio.App.Services
             // the stored record show up after that delay at the latest.
             if (cachedUser == null || cacheExpiration <= DateTime.Now)
             {
-                cachedUser = LoadUser(logedUserId);
+                cachedUser = LoadUser(loggedUserId);
                 cacheExpiration = DateTime.Now.Add(cacheDuration);
             }
 
@@ -46,12 +46,12 @@ namespace Velvelio.App.Services
 
         public static bool IsAuthenticated()
         {
-            return logedUserId != 0;
+            return loggedUserId != 0;
         }
 
         public static long UserId()
         {
-            return logedUserId;
+            return loggedUserId;
         }
 
         public static bool Login(long userId, string password, bool sendLoginMessage = true)
@@ -103,11 +103,11 @@ namespace Velvelio.App.Services
             return BCrypt.Net.BCrypt.HashPassword(password);
         }
 
-        public static bool IsLogedIn { get => logedUserId != 0; }
+        public static bool IsLoggedIn { get => loggedUserId != 0; }
 
         public static bool Logout(bool sendLogoutMessage = true)
         {
-            if (logedUserId == 0)
+            if (loggedUserId == 0)
             {
                 return false;
             }
@@ -116,7 +116,7 @@ namespace Velvelio.App.Services
             // carry it.
             var loggedUser = cachedUser;
 
-            logedUserId = 0;
+            loggedUserId = 0;
             cachedUser = null;
 
             if (sendLogoutMessage)
@@ -132,11 +132,11 @@ namespace Velvelio.App.Services
         {
             // Logging out first means a login over an existing session sends a logout message
             // before the login message.
-            if (IsLogedIn) Logout();
+            if (IsLoggedIn) Logout();
             cachedUser = user;
             // The id is set together with the cached user and a fresh expiry, so User() needs no
             // database hit for the next 30 seconds.
-            logedUserId = user.Id;
+            loggedUserId = user.Id;
             cacheExpiration = DateTime.Now.Add(cacheDuration);
 
             if (sendLoginMessage)

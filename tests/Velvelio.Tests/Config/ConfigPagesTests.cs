@@ -85,7 +85,7 @@ namespace Velvelio.Tests.Config
 
             Assert.Null(app.Get<ConnectionService>().ConnectionInfo);
             Assert.Null(app.Get<SettingsService>().Load());
-            Assert.False(Auth.IsLogedIn);
+            Assert.False(Auth.IsLoggedIn);
             Assert.IsType<StartupViewModel>(app.CurrentWindow);
 
             // Connected again so that the test database is removed on dispose.

@@ -49,7 +49,7 @@ namespace Velvelio.App.ViewModels.Details
             ViewModel = new DebtViewModel(debt);
             // The void command is shared, so its target transaction must be repointed on every new
             // view model.
-            VoidTransactionCommand.Trasaction = ViewModel.Model.Transaction;
+            VoidTransactionCommand.Transaction = ViewModel.Model.Transaction;
             OnPropertyChanged(nameof(ViewModel));
             NewSaleCommand.NotifyCanExecuteChanged();
             OnPropertyChanged(nameof(IsAvailable));

@@ -51,7 +51,7 @@ namespace Velvelio.App.ViewModels.Details
             ViewModel = new DepositViewModel(deposit);
             // The void command is shared, so its target transaction must be repointed on every new
             // view model.
-            VoidTransactionCommand.Trasaction = ViewModel.Model.Transaction;
+            VoidTransactionCommand.Transaction = ViewModel.Model.Transaction;
             OnPropertyChanged(nameof(ViewModel));
             // Refund and sale availability depend on the new deposit, so their commands are
             // re-evaluated.

@@ -238,7 +238,7 @@ namespace Velvelio.App.ViewModels.Details
             ViewModel = new SaleViewModel(sale);
             // The void command is bound to the transaction of the sale currently shown, so it is
             // reassigned on every SetSale.
-            VoidTransactionCommand.Trasaction = ViewModel.Model.Transaction;
+            VoidTransactionCommand.Transaction = ViewModel.Model.Transaction;
 
             OnPropertyChanged(nameof(ViewModel));
             OnPropertyChanged(nameof(CanEditSale));

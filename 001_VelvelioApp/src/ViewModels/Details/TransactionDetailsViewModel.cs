@@ -260,7 +260,7 @@ namespace Velvelio.App.ViewModels.Details
 
             // The void command must get its transaction before VoidedByTransaction is assigned,
             // because that setter refreshes the command's can-execute state.
-            VoidTransactionCommand.Trasaction = transaction;
+            VoidTransactionCommand.Transaction = transaction;
             VoidedByTransaction = ViewModel.VoidedByTransaction;
 
             // Materialised with ToList so the visible and hidden filters, and their Any checks, do

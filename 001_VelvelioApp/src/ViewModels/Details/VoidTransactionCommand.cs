@@ -20,7 +20,7 @@ namespace Velvelio.App.ViewModels.Details
         /// Setting a different transaction raises CanExecuteChanged so bound controls re-query
         /// CanExecute. Assigning the same value again raises nothing.
         /// </summary>
-        public Transaction Trasaction
+        public Transaction Transaction
         {
             get => transaction;
             set
@@ -41,13 +41,13 @@ namespace Velvelio.App.ViewModels.Details
 
         public VoidTransactionCommand(Transaction transaction, IDialogService dialogService, INavigationService navigationService)
         {
-            Trasaction = transaction;
+            Transaction = transaction;
             this.dialogService = dialogService;
             this.navigationService = navigationService;
         }
 
         /// <summary>
-        /// This constructor leaves Trasaction and canExecute null, so Execute does nothing until a
+        /// This constructor leaves Transaction and canExecute null, so Execute does nothing until a
         /// transaction is assigned.
         /// </summary>
         public VoidTransactionCommand()
@@ -57,7 +57,7 @@ namespace Velvelio.App.ViewModels.Details
         }
 
         /// <summary>
-        /// With canExecute null, only Trasaction.CanBeVoided decides whether the command can run.
+        /// With canExecute null, only Transaction.CanBeVoided decides whether the command can run.
         /// </summary>
         public VoidTransactionCommand(Transaction transaction, Func<bool> canExecute = null) : this(transaction, Ioc.Default.GetRequiredService<IDialogService>(), Ioc.Default.GetRequiredService<INavigationService>())
         {
@@ -66,21 +66,21 @@ namespace Velvelio.App.ViewModels.Details
 
         public void Execute(object parameter)
         {
-            // Sometimes we notify changes early with a null Trasaction, so we need to guard against this
-            var _trasaction = Trasaction;
-            if (_trasaction is null)
+            // Sometimes we notify changes early with a null Transaction, so we need to guard against this
+            var currentTransaction = Transaction;
+            if (currentTransaction is null)
             {
                 return;
             }
 
             // Also guard against this in case the command is not used as expected...
-            if (!CanExecute(_trasaction))
+            if (!CanExecute(currentTransaction))
             {
                 return;
             };
 
             // Pre-validate all transaction operations for cancellation
-            if (!CancellationTransactionBuilder.PerformPreValidations(_trasaction, out VelvelioException result))
+            if (!CancellationTransactionBuilder.PerformPreValidations(currentTransaction, out VelvelioException result))
             {
                 // A failed pre-validation shows the error and stops before any confirmation or
                 // reversing transaction.
@@ -89,17 +89,17 @@ namespace Velvelio.App.ViewModels.Details
             }
 
             // Gather transaction data to display asking for confirmation
-            string confirmMessage = $"¿Está seguro que desea anular la transacción #{_trasaction.Id}?";
+            string confirmMessage = $"¿Está seguro que desea anular la transacción #{currentTransaction.Id}?";
             // Only sales list the procedure, stock and debt effects. Other types get the bare
             // question.
-            if (_trasaction.Type == TransactionType.Sale)
+            if (currentTransaction.Type == TransactionType.Sale)
             {
                 confirmMessage += "\n  ⁠— Se anulará el trámite asociado a esta transacción.";
                 confirmMessage += "\n  ⁠— El stock de los productos de este trámite se revertirá.";
-                if (_trasaction.Debts.Count > 0)
+                if (currentTransaction.Debts.Count > 0)
                 {
                     confirmMessage += "\n  ⁠— Se anularán las siguientes deudas originadas por esta transacción:";
-                    foreach (var debt in _trasaction.Debts)
+                    foreach (var debt in currentTransaction.Debts)
                     {
                         Movement debtMovement = debt.Movement;
                         // The name comes from Client.Name, then ClientName, then the walk-in
@@ -115,8 +115,8 @@ namespace Velvelio.App.ViewModels.Details
             // Ask user for confirmation
             if (dialogService.Ask(confirmMessage, "Anular la transacción"))
             {
-                Transaction cancellationTransaction = new CancellationTransactionBuilder(BatchedMessenger.Default, _trasaction).Create();
-                BatchedMessenger.Default.Send(new NotificationMessage($"Se ha anulado la transacción #{_trasaction.Id} por medio de una transacción inversa."));
+                Transaction cancellationTransaction = new CancellationTransactionBuilder(BatchedMessenger.Default, currentTransaction).Create();
+                BatchedMessenger.Default.Send(new NotificationMessage($"Se ha anulado la transacción #{currentTransaction.Id} por medio de una transacción inversa."));
                 // The notice is sent before the flush so it goes out in the same batch as the
                 // reversal.
                 BatchedMessenger.Default.FlushMessages();
@@ -126,13 +126,13 @@ namespace Velvelio.App.ViewModels.Details
         }
 
         /// <summary>
-        /// The parameter is ignored. The check always reads the Trasaction property, so the value
+        /// The parameter is ignored. The check always reads the Transaction property, so the value
         /// Execute passes in has no effect.
         /// </summary>
         public bool CanExecute(object parameter)
         {
-            // Sometimes we notify changes early with a null Trasaction, so we need to guard against this
-            if (Trasaction is not null && Trasaction.CanBeVoided)
+            // Sometimes we notify changes early with a null Transaction, so we need to guard against this
+            if (Transaction is not null && Transaction.CanBeVoided)
             {
                 // If there's defined any condition to check we verify it against it, else returns true
                 return canExecute?.Invoke() ?? true;

@@ -47,8 +47,8 @@ namespace Velvelio.App.ViewModels.Entities
         /// Only a positive surplus can be flagged, never a shortage. For example, a closing amount
         /// of 10000 flags differences above 100.
         /// </summary>
-        public bool DiferenceIsSuspicious => DifferenceCashAmount > (EndingCashAmount * SuspiciousPercentage);
-        public string DiferenceIsSupiciousToolTip {
+        public bool DifferenceIsSuspicious => DifferenceCashAmount > (EndingCashAmount * SuspiciousPercentage);
+        public string DifferenceIsSuspiciousToolTip {
             get
             {
                 var difference = DifferenceCashAmount;
@@ -60,7 +60,7 @@ namespace Velvelio.App.ViewModels.Entities
                     $"Monto de cierre: \t\t{endingAmount:C2}\n" +
                     $"Diferencia: \t\t{difference:C2} ({differenceRatio:P})";
 
-                if (!DiferenceIsSuspicious)
+                if (!DifferenceIsSuspicious)
                 {
                     return differenceToolTip;
                 }

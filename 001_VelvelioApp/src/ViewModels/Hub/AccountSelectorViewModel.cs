@@ -25,7 +25,7 @@ namespace Velvelio.App.ViewModels.Hub
         IList<AccountType> admitedAccountTypes = new List<AccountType>();
         public AccountSelectorViewModel(params AccountType[] accountTypes)
         {
-            AdmitedAccountTypes = accountTypes;
+            AdmittedAccountTypes = accountTypes;
         }
 
         [Required(ErrorMessage = "El campo es requerido")]
@@ -71,7 +71,7 @@ namespace Velvelio.App.ViewModels.Hub
 
         public string? Image => SelectedItem?.Image ?? DefaultImage;
 
-        public IList<AccountType> AdmitedAccountTypes
+        public IList<AccountType> AdmittedAccountTypes
         {
             get => admitedAccountTypes; set
             {
@@ -88,7 +88,7 @@ namespace Velvelio.App.ViewModels.Hub
         {
             Items = Account
                 .NewQuery()
-                .Where(q => { foreach (var accountType in AdmitedAccountTypes) q.OrWhere("Type", accountType); return q; })
+                .Where(q => { foreach (var accountType in AdmittedAccountTypes) q.OrWhere("Type", accountType); return q; })
                 .WhereNot("Type", AccountType.ClientDebtAccount)
                 .WhereNot("Type", AccountType.ClientDepositAccount)
                 .OrderBy("Name").Get()

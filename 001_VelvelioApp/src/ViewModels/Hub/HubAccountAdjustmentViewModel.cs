@@ -313,7 +313,7 @@ namespace Velvelio.App.ViewModels.Hub
             }
         }
 
-        private void RefrshAccountsList()
+        private void RefreshAccountsList()
         {
             // Client, system, cash and income accounts are excluded. After that, only accounts
             // with the default permission level are kept.
@@ -341,7 +341,7 @@ namespace Velvelio.App.ViewModels.Hub
 
         public void OnNavigatedTo(NavigationEvent e)
         {
-            RefrshAccountsList();
+            RefreshAccountsList();
         }
     }
 }

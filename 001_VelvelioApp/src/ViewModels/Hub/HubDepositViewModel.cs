@@ -110,7 +110,7 @@ namespace Velvelio.App.ViewModels.Hub
                 // client are left empty.
                 navigationService.Navigate<HubDepositViewModel>(new Request
                 {
-                    Toccount = ToAccountSelector.SelectedItem!.Model,
+                    ToAccount = ToAccountSelector.SelectedItem!.Model,
                 });
             }
         }
@@ -175,7 +175,7 @@ namespace Velvelio.App.ViewModels.Hub
             if (e.Argument is Request arg)
             {
                 // A Request with no account clears the selection, so the user has to pick one.
-                ToAccountSelector.SelectedItem = (arg.Toccount == null) ? null : new AccountViewModel(arg.Toccount);
+                ToAccountSelector.SelectedItem = (arg.ToAccount == null) ? null : new AccountViewModel(arg.ToAccount);
                 ClientSelector.SelectedItem = new ClientViewModel(arg.Client);
                 ClientSelector.ClientName = arg.ClientName;
                 Reference = arg.Reference ?? string.Empty;
@@ -197,7 +197,7 @@ namespace Velvelio.App.ViewModels.Hub
         /// </summary>
         public class Request
         {
-            public Account? Toccount { get; set; }
+            public Account? ToAccount { get; set; }
             public Client? Client { get; set; }
             public string? ClientName { get; set; }
             public string? Reference { get; set; }

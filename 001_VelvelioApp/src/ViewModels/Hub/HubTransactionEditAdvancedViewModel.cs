@@ -17,7 +17,7 @@ namespace Velvelio.App.ViewModels.Hub
     /// Editor for a free-form entry whose movements must balance, with each account used at most
     /// once.
     /// </summary>
-    public class HubTransactionEditAdvancedViewModel : BaseFormListViewModel<MovementFormViewModel>, ITrasactionEditMode
+    public class HubTransactionEditAdvancedViewModel : BaseFormListViewModel<MovementFormViewModel>, ITransactionEditMode
     {
         [Display(Name = "Notas")]
         [MaxLength(255, ErrorMessage = "La longitud máxima permitida es de 255 caracteres")]

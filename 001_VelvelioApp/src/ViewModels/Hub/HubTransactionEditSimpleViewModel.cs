@@ -15,7 +15,7 @@ namespace Velvelio.App.ViewModels.Hub
   /// Simple form: one transfer between two distinct accounts, built as a negative movement on the
   /// origin and a positive one on the destination.
   /// </summary>
-  public class HubTransactionEditSimpleViewModel : ObservableValidator, ITrasactionEditMode
+  public class HubTransactionEditSimpleViewModel : ObservableValidator, ITransactionEditMode
   {
     private decimal amount;
 

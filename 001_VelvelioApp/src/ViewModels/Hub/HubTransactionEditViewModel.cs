@@ -22,7 +22,7 @@ namespace Velvelio.App.ViewModels.Hub
 
     private readonly INavigationService navigationService;
 
-    private ITrasactionEditMode currentMode;
+    private ITransactionEditMode currentMode;
 
     public string Title => "Crear transacción";
     public IconChar Icon => IconChar.ExchangeAlt;
@@ -45,7 +45,7 @@ namespace Velvelio.App.ViewModels.Hub
       CancelCommand = new RelayCommand(Cancel);
     }
 
-    public ITrasactionEditMode CurrentMode
+    public ITransactionEditMode CurrentMode
     {
       get => currentMode;
       private set => SetProperty(ref currentMode, value);
@@ -101,7 +101,7 @@ namespace Velvelio.App.ViewModels.Hub
       navigationService.Close(this, true);
     }
 
-    private void RefrshAccountsList()
+    private void RefreshAccountsList()
     {
       // Client debt and deposit accounts are excluded from transfers; the same list instance is
       // shared by both modes.
@@ -126,12 +126,12 @@ namespace Velvelio.App.ViewModels.Hub
     /// </summary>
     public void Receive(EntityChangedMessage<Account> message)
     {
-      RefrshAccountsList();
+      RefreshAccountsList();
     }
 
     public void OnNavigatedTo(NavigationEvent e)
     {
-      RefrshAccountsList();
+      RefreshAccountsList();
 
       if (e.Argument is Transaction transaction)
       {

@@ -84,7 +84,7 @@ namespace Velvelio.App.ViewModels.Main
             OpenAboutPageCommand = new RelayCommand(OpenAboutPage);
             OpenHelpCommand = new RelayCommand(OpenHelp);
             OpenUserProfileCommand = new RelayCommand(OpenUserProfile);
-            LogoutCommand = new RelayCommand(Logout, () => Auth.IsLogedIn);
+            LogoutCommand = new RelayCommand(Logout, () => Auth.IsLoggedIn);
             CloseCurrentTabCommand = new RelayCommand(CloseCurrentTab);
 
             User = new ViewModels.Entities.UserViewModel(Auth.User());

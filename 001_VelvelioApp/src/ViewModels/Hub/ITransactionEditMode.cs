@@ -6,7 +6,7 @@ using Velvelio.App.ViewModels.Entities;
 
 namespace Velvelio.App.ViewModels.Hub
 {
-    public interface ITrasactionEditMode
+    public interface ITransactionEditMode
     {
         string? Notes { get; set; }
         void SetAccountsList(IEnumerable<AccountViewModel> accounts);

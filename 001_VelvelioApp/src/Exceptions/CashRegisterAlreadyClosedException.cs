@@ -3,9 +3,9 @@ namespace Velvelio.App.Exceptions
     /// <summary>
     /// Raised when the register was closed between opening the form and submitting it.
     /// </summary>
-    class CashRegisteredAlreadyClosedException : VelvelioException
+    class CashRegisterAlreadyClosedException : VelvelioException
     {
-        public CashRegisteredAlreadyClosedException() : base("The cash registered was closed while the user was filling the form. Please refresh the page")
+        public CashRegisterAlreadyClosedException() : base("The cash registered was closed while the user was filling the form. Please refresh the page")
         {
         }
 
