@@ -31,7 +31,7 @@ public partial class ConfigAssignedCashRegisterView : UserControl
         nameColumn.Width = DataGridLength.Auto;
         nameColumn.HeaderTemplate = (DataTemplate)Resources["UsersHeaderTemplate"];
 
-        DataContextChanged += AsignedCashRegisterListView_DataContextChanged;
+        DataContextChanged += ConfigAssignedCashRegisterView_DataContextChanged;
     }
 
     private void RegenerateColumns()
@@ -65,7 +65,7 @@ public partial class ConfigAssignedCashRegisterView : UserControl
         RegenerateColumns();
     }
 
-    private void AsignedCashRegisterListView_DataContextChanged(object sender, DependencyPropertyChangedEventArgs args)
+    private void ConfigAssignedCashRegisterView_DataContextChanged(object sender, DependencyPropertyChangedEventArgs args)
     {
         // The handler is detached from the old view model so it cannot keep rebuilding this grid
         // after the DataContext changes.

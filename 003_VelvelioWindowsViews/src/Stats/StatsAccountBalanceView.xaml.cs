@@ -19,7 +19,7 @@ namespace Velvelio.Windows.Views.Stats
         /// <summary>
         /// The color of the highlighted point. (the one that is under the mouse)
         /// </summary>
-        private readonly string higlightColor = "#ff7f0e";
+        private readonly string highlightColor = "#ff7f0e";
 
         /// <summary>
         /// Scatter series is created once with empty arrays and later refilled through Update, so
@@ -56,7 +56,7 @@ namespace Velvelio.Windows.Views.Stats
             myScatterPlot = plot.AddScatter([], [], lineWidth: 3, markerSize: 8);
             myScatterPlot.Color = ColorTranslator.FromHtml(plotColor);
 
-            var color = ColorTranslator.FromHtml(higlightColor);
+            var color = ColorTranslator.FromHtml(highlightColor);
             // Added after the scatter so it renders above it; its position is overwritten on the
             // first mouse move.
             highlightedPoint = plot.AddPoint(0, 0, color: color);
@@ -157,13 +157,13 @@ namespace Velvelio.Windows.Views.Stats
             var mouseX = m.x;
             var mouseY = m.y;
 
-            var unitsPerPixelX = myPlot.Plot.XAxis.Dims.PxPerUnit;
-            var unitsPerPixelY = myPlot.Plot.YAxis.Dims.PxPerUnit;
+            var pxPerUnitX = myPlot.Plot.XAxis.Dims.PxPerUnit;
+            var pxPerUnitY = myPlot.Plot.YAxis.Dims.PxPerUnit;
 
             // The third argument is the pixels-per-unit ratio of X to Y, so nearness is judged in
             // screen space rather than raw units. E.g. 2 px per day on X against 0.01 px per
             // currency unit on Y gives 200.
-            var nearest = myScatterPlot.GetPointNearest(mouseX, mouseY, unitsPerPixelX / unitsPerPixelY);
+            var nearest = myScatterPlot.GetPointNearest(mouseX, mouseY, pxPerUnitX / pxPerUnitY);
             var x = nearest.x;
             var y = nearest.y;
 

@@ -24,7 +24,7 @@ namespace Velvelio.Windows.Views.Stats
         private BarPlot[] barPlots = [];
         private List<BarCollider> barColliders = [];
 
-        private readonly string higlightColor = "#ff7f0e";
+        private readonly string highlightColor = "#ff7f0e";
 
         public StatsExpensesComparisonView()
         {
@@ -39,7 +39,7 @@ namespace Velvelio.Windows.Views.Stats
 
             myPlot.MouseMove += MyPlot_MouseMove;
 
-            var color = ColorTranslator.FromHtml(higlightColor);
+            var color = ColorTranslator.FromHtml(highlightColor);
             // One transparent bar with an orange border, reused as an outline and repositioned
             // over whichever bar is hovered.
             highlightBar = plot.AddBar([0], [0], color);
