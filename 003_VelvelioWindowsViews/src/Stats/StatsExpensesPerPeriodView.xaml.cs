@@ -130,15 +130,15 @@ namespace Velvelio.Windows.Views.Stats
             var labels = new string[dataToShow.Count];
 
             var ysGroup = new double[dataToShow.Count][];
-            // Passed to AddBarGroups; the colors set in the loop below are what is drawn.
-            var colorsGroup = new double[dataToShow.Count][];
+            // Passed to AddBarGroups as the error bars, all zero; the colors are set in the loop below.
+            var yErrorsGroup = new double[dataToShow.Count][];
 
             for (int i = 0; i < dataToShow.Count; i++)
             {
                 labels[i] = dataToShow[i].Label;
 
                 ysGroup[i] = new double[intervalsCount];
-                colorsGroup[i] = new double[intervalsCount];
+                yErrorsGroup[i] = new double[intervalsCount];
 
                 var point = dataToShow[i];
                 for(int n = 0; n < point.Points.Count; n++)
@@ -148,7 +148,7 @@ namespace Velvelio.Windows.Views.Stats
                 }
             }
 
-            barPlots = plot.AddBarGroups(labelsX, labels, ysGroup, colorsGroup);
+            barPlots = plot.AddBarGroups(labelsX, labels, ysGroup, yErrorsGroup);
             for (int i = 0; i < barPlots.Length; i++)
             {
                 barPlots[i].BorderLineWidth = 0;
