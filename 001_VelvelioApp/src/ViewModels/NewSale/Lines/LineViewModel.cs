@@ -153,11 +153,10 @@ namespace Velvelio.App.ViewModels.NewSale.Lines
 
         public bool Validate()
         {
-            // Holds the previous error state, not validity; it is compared only to detect a
-            // change.
-            var valid = HasErrors;
+            // The previous error state, compared only to detect a change.
+            var hadErrors = HasErrors;
             ValidateAllProperties();
-            if (valid != HasErrors)
+            if (hadErrors != HasErrors)
             {
                 OnPropertyChanged(nameof(IsValid));
             }
