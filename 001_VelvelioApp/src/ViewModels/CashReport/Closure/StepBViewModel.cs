@@ -7,6 +7,7 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using Velvelio.App.Collections;
 using Velvelio.App.Models;
+using Velvelio.App.Services;
 using Velvelio.App.ViewModels.Entities;
 
 namespace Velvelio.App.ViewModels.CashReport.Closure
@@ -131,7 +132,7 @@ namespace Velvelio.App.ViewModels.CashReport.Closure
         {
             depositsList = bankAccounts
                 .Select(m => new AccountViewModel(m))
-                .Where(m => (int)m.PermissionLevel <= 100)
+                .Where(m => m.PermissionLevel <= AccountPermissionLevel.WriteOnly)
                 .Select(m => new BankDepositViewModel(this, m))
                 .ToList();
 
