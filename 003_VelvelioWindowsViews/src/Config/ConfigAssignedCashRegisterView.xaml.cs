@@ -139,7 +139,7 @@ public partial class ConfigAssignedCashRegisterView : UserControl
 
         // Only the first selected cell is used. Cells in the name column, or rows that are not
         // UserViewModel, clear the selection.
-        var cellInfo = (DataGridCellInfo)dataGrid.SelectedCells[0];
+        var cellInfo = dataGrid.SelectedCells[0];
         if (cellInfo.Item is UserViewModel user &&
             cellInfo.Column is WorkstationColumn column)
         {

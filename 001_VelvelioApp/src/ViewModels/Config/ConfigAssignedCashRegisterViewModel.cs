@@ -199,7 +199,7 @@ namespace Velvelio.App.ViewModels.Config {
                 set {
                     if(selectedCashRegister == value) { return; }
                     selectedCashRegister = value;
-                    currentAssignedCashRegister = parentVM.Save(User, Workstation, (CashRegister)selectedCashRegister);
+                    currentAssignedCashRegister = parentVM.Save(User, Workstation, selectedCashRegister);
                     OnPropertyChanged(nameof(CreatedAt));
                     OnPropertyChanged(nameof(CreatedByUser));
                 }

@@ -257,7 +257,7 @@ namespace Velvelio.App.ViewModels.Masters
             ModelsList.Join( Balances,
                 m => m.Model.Id,
                 b => b.MovementId,
-                ( m, b ) => new MovementViewModel( (Models.Movement) m ) { Balance = b.Balance } )
+                ( m, b ) => new MovementViewModel( m.Model ) { Balance = b.Balance } )
                 .ToList();
 
         /// <summary>

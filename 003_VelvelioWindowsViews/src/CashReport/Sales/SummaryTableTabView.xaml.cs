@@ -53,7 +53,6 @@ public partial class SummaryTableTabView : UserControl
 
     private void RefreshColumns()
     {
-        DataGrid dataGrid = this.dataGrid;
         foreach (DataGridTextColumn column in insertedColumns)
         {
             _ = dataGrid.Columns.Remove(column);

@@ -64,7 +64,7 @@ namespace Velvelio.App.ViewModels.NewSale.Payments
         {
             var request = new HubDepositViewModel.Request()
             {
-                Client = (Velvelio.App.Models.Client)saleContext.Client,
+                Client = saleContext.Client,
                 ClientName = saleContext.ClientName,
                 Reference = saleContext.Reference,
                 Amount = Line.Amount
@@ -124,7 +124,7 @@ namespace Velvelio.App.ViewModels.NewSale.Payments
         public void FillSaleBuilder(SaleBuilder builder)
         {
             this.RevalidateAndThrowIfInvalid();
-            builder.AddPayment(SalePaymentInfo.ForDeposit((Velvelio.App.Models.Deposit)Deposit, Line.Amount));
+            builder.AddPayment(SalePaymentInfo.ForDeposit(Deposit, Line.Amount));
         }
 
         protected override ValidationResult? GetValidationResult()
