@@ -58,7 +58,7 @@ namespace Velvelio.Windows
             // menu to show said options too
             EventManager.RegisterClassHandler(
                 typeof(ButtonBase), UIElement.MouseUpEvent,
-                new MouseButtonEventHandler(MouseUpEvent));
+                new MouseButtonEventHandler(ButtonBase_MouseUp));
 
             // Activating the view model lets it register for its own messages.
             appViewModel.IsActive = true;
@@ -73,7 +73,7 @@ namespace Velvelio.Windows
 
         #region Controls
 
-        private static void MouseUpEvent(object sender, MouseButtonEventArgs e)
+        private static void ButtonBase_MouseUp(object sender, MouseButtonEventArgs e)
         {
             if (sender is not ButtonBase btn) return;
 
