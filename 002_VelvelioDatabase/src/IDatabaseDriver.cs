@@ -15,7 +15,7 @@ namespace Velvelio.Database
         Compiler Compiler { get; }
 
         /// <summary>
-        /// The SqlKata.Schema compiler for this driver.
+        /// The schema compiler for this driver.
         /// </summary>
         SchemaCompiler SchemaCompiler { get; }
     }
