@@ -210,7 +210,7 @@ namespace Velvelio.Tests.Hub
             simple.FromAccount = simple.AccountsList.Single(a => a.Model.Id == banco.AccountId);
             simple.ToAccount = simple.AccountsList.Single(a => a.Model.Id == caja.CashAccountId);
             simple.Amount = 75;
-            simple.ExchangeAltCommand.Execute(null);
+            simple.SwapAccountsCommand.Execute(null);
             simpleEditor.SaveCommand.Execute(null);
 
             HubSteps.AssertMovements(TransactionType.Other, (caja.CashAccount, -75), (banco.Account, 75));

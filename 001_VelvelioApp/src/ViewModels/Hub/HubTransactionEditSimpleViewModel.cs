@@ -31,29 +31,20 @@ namespace Velvelio.App.ViewModels.Hub
 
     private IEnumerable<AccountViewModel> accountsList = Enumerable.Empty<AccountViewModel>();
 
-    public IRelayCommand ExchangeAltCommand { get; }
+    public IRelayCommand SwapAccountsCommand { get; }
 
     public HubTransactionEditSimpleViewModel()
     {
-      ExchangeAltCommand = new RelayCommand(ExchangeAlt, () =>
+      SwapAccountsCommand = new RelayCommand(SwapAccounts, () =>
         FromAccount != null && ToAccount != null);
     }
 
-    private void ExchangeAlt()
+    private void SwapAccounts()
     {
       // Fields are swapped directly, bypassing the setters, so the balances are not re-read from
       // the models and the swap keeps both before-balances paired with their accounts.
-      var temp = toAccount;
-      var temp2 = fromAccount;
-
-      fromAccount = temp;
-      toAccount = temp2;
-
-      var tempBalance = toAccountBalanceBefore;
-      var tempBalance2 = fromAccountBalanceBefore;
-
-      fromAccountBalanceBefore = tempBalance;
-      toAccountBalanceBefore = tempBalance2;
+      (fromAccount, toAccount) = (toAccount, fromAccount);
+      (fromAccountBalanceBefore, toAccountBalanceBefore) = (toAccountBalanceBefore, fromAccountBalanceBefore);
 
       // need to revalidate the other property since the @save button needs to know these changed
       ValidateProperty(fromAccount, nameof(FromAccount));
@@ -115,7 +106,7 @@ namespace Velvelio.App.ViewModels.Hub
         if (toAccount != null)
           ValidateProperty(toAccount, nameof(ToAccount));
 
-        ExchangeAltCommand.NotifyCanExecuteChanged();
+        SwapAccountsCommand.NotifyCanExecuteChanged();
 
         // The before-balance is taken when the account is chosen, so later movements by others are
         // not reflected until reselection.
@@ -141,7 +132,7 @@ namespace Velvelio.App.ViewModels.Hub
         if (fromAccount != null)
           ValidateProperty(fromAccount, nameof(FromAccount));
 
-        ExchangeAltCommand.NotifyCanExecuteChanged();
+        SwapAccountsCommand.NotifyCanExecuteChanged();
 
         ToAccountBalanceBefore = value.Model.GetCurrentBalance();
 
