@@ -603,9 +603,7 @@ namespace Velvelio.Database.Eloquent
             // of the same builder.
             Take(1);
 
-            TModel model = Get(columns, transaction, timeout).FirstOrDefault();
-
-            return model;
+            return Get(columns, transaction, timeout).FirstOrDefault();
         }
 
         public TModel First(IDbTransaction transaction, int? timeout = null)

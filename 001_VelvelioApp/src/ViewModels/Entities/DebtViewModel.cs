@@ -120,7 +120,7 @@ namespace Velvelio.App.ViewModels.Entities {
         {
             // Ordered by the transaction date, not the movement creation time, so the history
             // follows the dates the transactions carry; then by id, as the running balance is.
-            var logs = Movement.Where("AccountId", Model.AccountId)
+            return Movement.Where("AccountId", Model.AccountId)
                     .Select("Movements.*")
                     .WithScope(Movement.AccountBalanceScope)
                     .Join("Transactions", "Movements.TransactionId", "Transactions.Id")
@@ -130,7 +130,6 @@ namespace Velvelio.App.ViewModels.Entities {
                     .Get()
                     .Select(m => new LogViewModel(m))
                     .ToList();
-            return logs;
         }
 
         /// <summary>

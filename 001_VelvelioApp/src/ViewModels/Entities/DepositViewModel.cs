@@ -131,7 +131,7 @@ namespace Velvelio.App.ViewModels.Entities {
         private IList<LogViewModel> PrepareLogs()
         {
             // Uses the same query as the debt history, ordered by transaction date, then by id.
-            var logs = Movement.Where("AccountId", Model.AccountId)
+            return Movement.Where("AccountId", Model.AccountId)
                     .Select("Movements.*")
                     .WithScope(Movement.AccountBalanceScope)
                     .Join("Transactions", "Movements.TransactionId", "Transactions.Id")
@@ -141,7 +141,6 @@ namespace Velvelio.App.ViewModels.Entities {
                     .Get()
                     .Select(m => new LogViewModel(m))
                     .ToList();
-            return logs;
         }
 
         public class LogViewModel

@@ -305,8 +305,7 @@ namespace Velvelio.App.ViewModels.Hub
                 var account = Account.GetIncomeAccount();
                 builder.AddMovement(account, -FeesAmount);
             }
-            var transaction = builder.Create();
-            return transaction;
+            return builder.Create();
         }
 
         /// <summary>

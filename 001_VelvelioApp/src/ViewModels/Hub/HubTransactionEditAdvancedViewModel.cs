@@ -78,9 +78,7 @@ namespace Velvelio.App.ViewModels.Hub
                 builder.AddMovement(item.Account.Model, item.Amount);
             }
 
-            var transaction = builder.Create();
-
-            return transaction;
+            return builder.Create();
         }
 
         public void InitializeFromTransaction(Transaction transaction)
