@@ -1,35 +1,25 @@
-using System;
-using System.ComponentModel;
+using System.Runtime.CompilerServices;
+using CommunityToolkit.Mvvm.ComponentModel;
 
 namespace Velvelio.App.Navigation
 {
-    /// <summary>
-    /// The pages' history and routing; back and forward move through earlier opened pages.
-    /// </summary>
     public interface INavigationService
     {
-        bool CanNavigateBack { get; }
-        bool CanNavigateForward { get; }
-
-        event Action<object> CurrentPageChanged;
-        event Action<INavigationPage, INavigationPage> LastOpenedPageChanged;
+        NavigationRoutingMode RoutingMode { get; set; }
 
         /// <summary>
-        /// Handlers may set Handled to stop a navigation.
+        /// A null routingMode falls back to RoutingMode; the target view model type must be a class
+        /// implementing INavigationPage.
         /// </summary>
-        event EventHandler<HandledEventArgs> Navigating;
+        TViewModel Navigate<TViewModel>(object? argument = null, NavigationRoutingMode? routingMode = null)
+            where TViewModel : class, INavigationPage;
 
-        INavigationPage LastOpenedPage { get; }
-        INavigationPage Current { get; }
+        void Close(INavigationPage page, bool? result = null);
+    }
 
-        void NavigateBack();
-        void NavigateForward();
-        void NavigateHome();
-
-        /// <summary>
-        /// The result may be null when the page cannot be opened; NavigateOrFail turns that into an
-        /// exception.
-        /// </summary>
-        T Navigate<T>(object argument, NavigationRoutingMode? routingMode = null) where T : class, INavigationPage;
+    public enum NavigationRoutingMode
+    {
+        SameTab,
+        NewTab,
     }
 }
