@@ -210,8 +210,8 @@ public class CashClosureBuilder : Builder<CashClosure>
             .Join("Movements", "Transactions.Id", "Movements.TransactionId")
             .Where("Sales.CashRegisterId", period.CashRegister.Id)
             .Where("Sales.CreatedAt", ">", period.StartingDate)
-            .When(true, q => q.Where("Sales.CreatedAt", "<=", period.EndingDate))
-            .Get<MovementDummy>();
+            .Where("Sales.CreatedAt", "<=", period.EndingDate)
+            .Get<MovementIdRow>();
         
         var fromAccountBalanceMovements = DB.Connection().Query("Transactions")
             .Select("Movements.Id")
@@ -219,8 +219,8 @@ public class CashClosureBuilder : Builder<CashClosure>
             .Where("Movements.AccountId", period.CashRegister.CashAccountId)
             .Where("Transactions.Type", "<>", TransactionType.Sale)
             .Where("Transactions.TransactionDate", ">", period.StartingDate)
-            .When(true, q => q.Where("Transactions.TransactionDate", "<=", period.EndingDate))
-            .Get<MovementDummy>();
+            .Where("Transactions.TransactionDate", "<=", period.EndingDate)
+            .Get<MovementIdRow>();
 
         return fromSalesMovements.Concat(fromAccountBalanceMovements).Select(x => x.Id).ToList();
     }
@@ -259,7 +259,7 @@ public class CashClosureBuilder : Builder<CashClosure>
 
     public record BankDepositInfo(Account Account, decimal Amount);
 
-    private class MovementDummy
+    private class MovementIdRow
     {
         public long Id { get; set; }
     }
