@@ -153,17 +153,17 @@ namespace Velvelio.Windows.Views.Stats
                 {
                     // Outline copies width, offset, position and stacking of the hovered bar so it
                     // sits exactly on top of it.
-                    var plot = barPlots[bar.SeriesIndex];
+                    var barPlot = barPlots[bar.SeriesIndex];
 
                     highlightBar.IsVisible = true; 
                     var i = bar.BarIndex;
 
-                    highlightBar.BarWidth = plot.BarWidth;
-                    highlightBar.PositionOffset = plot.PositionOffset;
-                    highlightBar.Positions[0] = plot.Positions[i];
-                    highlightBar.Values[0] = plot.Values[i];
-                    highlightBar.ValueBase = plot.ValueBase;
-                    highlightBar.ValueOffsets[0] = plot.ValueOffsets[i];
+                    highlightBar.BarWidth = barPlot.BarWidth;
+                    highlightBar.PositionOffset = barPlot.PositionOffset;
+                    highlightBar.Positions[0] = barPlot.Positions[i];
+                    highlightBar.Values[0] = barPlot.Values[i];
+                    highlightBar.ValueBase = barPlot.ValueBase;
+                    highlightBar.ValueOffsets[0] = barPlot.ValueOffsets[i];
                 }
                 else
                 {
