@@ -77,6 +77,8 @@ public class CancellationTransactionBuilder : Builder<Transaction>
             // The void link is saved only after the cancellation exists, inside the same database
             // transaction, so a failure leaves the original unvoided.
             Transaction.VoidedByTransactionId = cancellationTransaction.Id;
+            // A voided-by relation read before the link is dropped, so the next read finds it.
+            Transaction.UnsetRelation(nameof(Transaction.VoidedByTransaction));
             Transaction.Save();
 
             VoidDocuments(Transaction, cancellationTransaction);

@@ -21,6 +21,10 @@ namespace Velvelio.Tests.Hub
             var stale = app.Main.Navigate<TransactionDetailsViewModel>(Transaction.Find(original.Id));
 
             var details = app.Main.Navigate<TransactionDetailsViewModel>(Transaction.Find(original.Id));
+            var changed = new List<string>();
+            details.PropertyChanged += (_, e) => changed.Add(e.PropertyName);
+            var openVoidRefreshed = false;
+            details.OpenVoidTransactionCommand.CanExecuteChanged += (_, _) => openVoidRefreshed = true;
             details.VoidTransactionCommand.Execute(null);
 
             Assert.Contains(("ask", $"¿Está seguro que desea anular la transacción #{original.Id}?", "Anular la transacción"), app.Dialogs.Shown);
@@ -30,6 +34,15 @@ namespace Velvelio.Tests.Hub
             Assert.Equal($"Anulación de transacción #{original.Id}: Reintegro", cancellation.Description);
             Assert.Equal(cancellation.Id, Transaction.Find(original.Id).VoidedByTransactionId);
             HubSteps.AssertBalances((caja.CashAccount, 0), (banco.Account, 0));
+            // The cancellation shows as a credit and leads back to the voided one.
+            Assert.Equal(-200m, cancellationPage.Amount);
+            Assert.True(cancellationPage.OpenCancelledTransactionCommand.CanExecute(null));
+
+            // The voided page rereads every binding, and its "Ver anulación" turns on.
+            Assert.Contains(string.Empty, changed);
+            Assert.True(openVoidRefreshed);
+            details.OpenVoidTransactionCommand.Execute(null);
+            Assert.Equal(cancellation.Id, ((TransactionDetailsViewModel)app.Main.SelectedTab.Page).ViewModel.Id);
 
             Assert.False(cancellationPage.VoidTransactionCommand.CanExecute(null));
             Assert.False(app.Main.Navigate<TransactionDetailsViewModel>(Transaction.Find(original.Id)).VoidTransactionCommand.CanExecute(null));

@@ -35,10 +35,22 @@ namespace Velvelio.Tests.Sales
             details = shop.Main.Navigate<SaleDetailsViewModel>(edited);
             details.VoidTransactionCommand.Execute(null);
             Assert.Contains(app.Dialogs.Shown, d => d.Kind == "ask");
-            Assert.IsType<TransactionDetailsViewModel>(shop.Main.SelectedTab.Page);
+            var cancellationPage = Assert.IsType<TransactionDetailsViewModel>(shop.Main.SelectedTab.Page);
             Assert.NotNull(Sale.Find(edited.Id).Transaction.VoidedByTransactionId);
             Assert.Equal((10, 0m), (Product.Find(shop.Product.Id).Stock, shop.Balance(shop.Register.CashAccountId)));
             Assert.False(details.VoidTransactionCommand.CanExecute(null));
+
+            // New notes on the voided sale reach its cancellation's open page, which stays a credit.
+            var changed = new List<string>();
+            cancellationPage.PropertyChanged += (_, e) => changed.Add(e.PropertyName);
+            var openCancelledRefreshed = false;
+            cancellationPage.OpenCancelledTransactionCommand.CanExecuteChanged += (_, _) => openCancelledRefreshed = true;
+            details.QuickEditCommand.Execute(null);
+            details.EditForm.Notes = "Anulado por error de precio";
+            details.EditForm.SaveCommand.Execute(null);
+            Assert.Contains(nameof(TransactionDetailsViewModel.Amount), changed);
+            Assert.True(openCancelledRefreshed);
+            Assert.Equal(-1200m, cancellationPage.Amount);
         }
 
         [Theory]

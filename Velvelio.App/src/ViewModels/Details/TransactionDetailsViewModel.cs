@@ -69,6 +69,7 @@ namespace Velvelio.App.ViewModels.Details
                 {
                     OnPropertyChanged(nameof(TransactionIsVoid));
                     VoidTransactionCommand.NotifyCanExecuteChanged();
+                    OpenVoidTransactionCommand.NotifyCanExecuteChanged();
                 }
             }
         }
@@ -94,9 +95,9 @@ namespace Velvelio.App.ViewModels.Details
         public string Workstation => ViewModel.Workstation;
 
         /// <summary>
-        /// The amount ARS of the transaction
+        /// The amount ARS of the transaction, negative for a cancellation
         /// </summary>
-        public decimal Amount => TransactionIsCancellation ? -ViewModel.Amount : ViewModel.Amount;
+        public decimal Amount => TransactionIsCancellation ? -ViewModel.Model.Amount : ViewModel.Model.Amount;
 
         /// <summary>
         /// True if this transaction cancels another one and thus its amount becomes a credit
@@ -262,6 +263,7 @@ namespace Velvelio.App.ViewModels.Details
             // because that setter refreshes the command's can-execute state.
             VoidTransactionCommand.Transaction = transaction;
             VoidedByTransaction = ViewModel.VoidedByTransaction;
+            CancelsTransaction = ViewModel.CancelsTransaction;
 
             // Materialised with ToList so the visible and hidden filters, and their Any checks, do
             // not rebuild movement view-models on every evaluation.
@@ -334,11 +336,17 @@ namespace Velvelio.App.ViewModels.Details
             if (message.ChangeType == EntityChangeType.Updated && message.Entity == ViewModel.Model)
             {
                 ViewModel = new TransactionViewModel(message.Entity);
+                // An empty name tells the bindings that every property built on ViewModel changed.
+                OnPropertyChanged(string.Empty);
                 VoidedByTransaction = message.Entity.VoidedByTransaction;
             }
             else if (message.ChangeType == EntityChangeType.Updated && message.Entity.VoidedByTransactionId == ViewModel.Id)
             {
                 CancelsTransaction = message.Entity;
+                OnPropertyChanged(nameof(CancelsTransaction));
+                OnPropertyChanged(nameof(TransactionIsCancellation));
+                OnPropertyChanged(nameof(Amount));
+                OpenCancelledTransactionCommand.NotifyCanExecuteChanged();
             }
         }
 
