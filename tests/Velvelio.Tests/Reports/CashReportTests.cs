@@ -60,6 +60,24 @@ namespace Velvelio.Tests.Reports
             ReportData.NewSale(other, product, 15);
             var overview = main.Navigate<CashRegistersOverviewViewModel>();
             Assert.Equal((100m, 600m), (overview.SalesCashAmount, overview.TotalCashAmount));
+
+            // Grouped by competence, a refresh keeps the group that was open.
+            foreach (var name in new[] { "Registro 1", "Registro 2" })
+            {
+                var competence = new Competence { Name = name };
+                competence.Save();
+                var builder = new SaleBuilder { CashRegister = cashRegister, Reference = "CD456", Competence = competence };
+                builder.AddSaleLine(SaleLineInfo.ForProduct(product, 10));
+                builder.AddPayment(SalePaymentInfo.ForCash(10));
+                builder.Create();
+            }
+            var suppliers = details.ProductsFilterViewModel;
+            suppliers.GroupByCompetence = true;
+            details.RefreshCommand.Execute(null);
+            details.SelectFilterCommand.Execute(suppliers);
+            suppliers.SelectTabCommand.Execute(suppliers.SuppliersList.Single(t => t.CompetenceName == "Registro 2"));
+            details.RefreshCommand.Execute(null);
+            Assert.Equal("Registro 2", Assert.IsType<SuppliersTabViewModel>(details.CurrentTab).CompetenceName);
         }
 
         [Theory]

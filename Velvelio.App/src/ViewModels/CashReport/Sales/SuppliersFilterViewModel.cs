@@ -117,10 +117,11 @@ namespace Velvelio.App.ViewModels.CashReport.Sales
             }
 
             // The open supplier tab is an old instance, so it is swapped for the new tab of the
-            // same account, or for the first tab if that account is gone.
+            // same group (type, account and competence, compared by key), or for the first tab if
+            // that group is gone.
             if (parent.CurrentTab is SuppliersTabViewModel vm)
             {
-                var matchingOption = allOptionsList.FirstOrDefault(x => x.Account == vm.Account);
+                var matchingOption = allOptionsList.FirstOrDefault(x => x.Type == vm.Type && Equals(x.Account, vm.Account) && Equals(x.Competence, vm.Competence));
                 if (matchingOption == null)
                 {
                     matchingOption = allOptionsList.FirstOrDefault();
