@@ -14,13 +14,13 @@ public partial class SearchBar
     }
 
     /// <summary>
-    /// Typed as int with a default of 0, so bound values must convert to int.
+    /// The hint text, empty by default.
     /// </summary>
-    public static readonly DependencyProperty PlaceholderProperty = DependencyProperty.Register("Placeholder", typeof(int), typeof(SearchBar), new PropertyMetadata(0));
+    public static readonly DependencyProperty PlaceholderProperty = DependencyProperty.Register("Placeholder", typeof(string), typeof(SearchBar), new PropertyMetadata(string.Empty));
 
-    public int Placeholder
+    public string Placeholder
     {
-        get { return (int)GetValue(PlaceholderProperty); }
+        get { return (string)GetValue(PlaceholderProperty); }
         set { SetValue(PlaceholderProperty, value); }
     }
 }

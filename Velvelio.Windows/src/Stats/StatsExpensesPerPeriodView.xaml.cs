@@ -61,8 +61,9 @@ namespace Velvelio.Windows.Views.Stats
                 }
 
                 viewModel.IntervalList.CollectionChanged += IntervalList_CollectionChanged;
-                UpdateGraph();
             }
+            // Redrawn for any new data context, so a null one clears the bars and their colliders.
+            UpdateGraph();
         }
 
         private void IntervalList_CollectionChanged(object? sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e)

@@ -111,10 +111,16 @@ namespace Velvelio.Windows
             var app = App.Current;
 
             // Tab mode lasts only for this synchronous Execute call, so any navigation it triggers
-            // opens in a new tab.
+            // opens in a new tab; it is reset even when the command throws.
             app.RoutingMode = NavigationRoutingMode.NewTab;
-            btn.Command.Execute(btn.CommandParameter);
-            app.RoutingMode = NavigationRoutingMode.SameTab;
+            try
+            {
+                btn.Command.Execute(btn.CommandParameter);
+            }
+            finally
+            {
+                app.RoutingMode = NavigationRoutingMode.SameTab;
+            }
         }
 
         #endregion
